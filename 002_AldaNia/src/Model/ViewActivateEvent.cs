@@ -1,0 +1,8 @@
+using Prism.Events;
+
+namespace AldaNia.Model
+{
+    public class ViewActivateEvent : PubSubEvent<int>
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace WPFLibrary.TableViews
+{
+    public interface ITableViewDataItem
+    {
+        /// <summary>
+        /// Name of the section that contains this item.
+        /// </summary>
+        string ParentSectionName { get; }
+    }
+}
