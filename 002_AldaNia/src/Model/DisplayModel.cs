@@ -1,5 +1,4 @@
 using DistributorWave.Model;
-using AldaNia.ViewModel;
 using Prism.Mvvm;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

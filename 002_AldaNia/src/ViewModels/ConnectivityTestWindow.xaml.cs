@@ -1,5 +1,4 @@
 using AldaNia.ConnectivityModel;
-using AldaNia.Events;
 using AldaNia.Model;
 using AldaNia.SeriLog;
 using AldaNia.Service;
@@ -8,7 +7,6 @@ using AldaNia.Views;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
-using Prism.Regions;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -17,7 +15,6 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using WpfMessageBox;
 using DataConverter = AldaNia.ConnectivityModel.DataConverter;
 using MessageBox = System.Windows.MessageBox;
 namespace AldaNia.ViewModels
