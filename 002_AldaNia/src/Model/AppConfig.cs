@@ -28,5 +28,14 @@ namespace AldaNia.Model
         {
             return Read("WebApiBaseUrl");
         }
+
+        /// <summary>
+        /// The tech data mapping file (CSV: MEAS_ID, MEAS_NAME, SCALE, UNIT, DESCRIPTION); a relative
+        /// path is taken beside the program.
+        /// </summary>
+        public static string ReadBravoTiaMappingFile()
+        {
+            return System.IO.Path.Combine(AppContext.BaseDirectory, Read("BravoTiaMappingFile"));
+        }
     }
 }

@@ -14,6 +14,8 @@ namespace AldaNia.Model
         public BravoTiaMappingProcessor()
         {
             Mappings = new List<BravoTiaMapping>();
+            // ExcelDataReader's CSV reader falls back to code page 1252, which .NET has only with this provider.
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
         }
 
         public void ReadExcelFile()
