@@ -28,5 +28,14 @@ namespace AldaNia.Model
         {
             return Read("WebApiBaseUrl");
         }
+
+        /// <summary>
+        /// The text of the DHCP server's xml settings file, named by DHCPServerXmlFile relative to
+        /// the program's folder.
+        /// </summary>
+        public static string ReadDHCPServerXmlFile()
+        {
+            return System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, Read("DHCPServerXmlFile")));
+        }
     }
 }
