@@ -36,6 +36,12 @@ namespace AldaNia.Model
         public static string ReadBravoTiaMappingFile()
         {
             return System.IO.Path.Combine(AppContext.BaseDirectory, Read("BravoTiaMappingFile"));
+        /// The text of the DHCP server's xml settings file, named by DHCPServerXmlFile relative to
+        /// the program's folder.
+        /// </summary>
+        public static string ReadDHCPServerXmlFile()
+        {
+            return System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, Read("DHCPServerXmlFile")));
         }
     }
 }

@@ -1,0 +1,5 @@
+using System.Windows;
+
+// No theme-specific dictionaries; the default styles of the controls are in Themes/Generic.xaml of
+// this assembly.
+[assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
