@@ -36,6 +36,9 @@ namespace AldaNia.Model
         public static string ReadBravoTiaMappingFile()
         {
             return System.IO.Path.Combine(AppContext.BaseDirectory, Read("BravoTiaMappingFile"));
+        }
+
+        /// <summary>
         /// The text of the DHCP server's xml settings file, named by DHCPServerXmlFile relative to
         /// the program's folder.
         /// </summary>
