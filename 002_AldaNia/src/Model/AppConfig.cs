@@ -28,5 +28,25 @@ namespace AldaNia.Model
         {
             return Read("WebApiBaseUrl");
         }
+
+        /// <summary>
+        /// True when boardConfig is one of the Sapporo board configurations listed, comma-separated,
+        /// in SapporoBoardConfigs (decimal, or hex with 0x).
+        /// </summary>
+        public static bool IsSapporo(uint boardConfig)
+        {
+            foreach (string item in Read("SapporoBoardConfigs").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+            {
+                uint listed = item.StartsWith("0x", StringComparison.OrdinalIgnoreCase)
+                    ? Convert.ToUInt32(item.Substring(2), 16)
+                    : uint.Parse(item);
+                if (listed == boardConfig)
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
     }
 }

@@ -257,13 +257,13 @@ namespace AldaNia.Model
 
             string version = string.Empty;
             // header version info
-            if (type.ImageType == IMAGETYPES.Main)
+            if (type.ImageType == IMAGETYPES.MainSoftwareImage)
             {
                 return GetMainImageVersion();
             }
             else
             {
-                if (type.ImageType == IMAGETYPES.Microprocessor)
+                if (type.ImageType == IMAGETYPES.PicSoftwareImage)
                 {
                     if (this.isSolo)
                     {
@@ -282,40 +282,40 @@ namespace AldaNia.Model
                         return GetHexVersonString(this._BtVer, UInt32.MaxValue, 3, 8, false, false) + "-" + GetHexVersonString(this._BtVer, 0x000000FF, 3, 0, false, false);
                     }
                 }
-                else if (type.ImageType == IMAGETYPES.BlueTooth)
+                else if (type.ImageType == IMAGETYPES.BluetoothSoftwareImage)
                 {
                     // The low byte is masked before shifting, unlike the microprocessor branch.
                     // The result is the same here because the shift is zero.
                     return GetHexVersonString(this._PicVer, UInt32.MaxValue, 3, 8, false, false) + "-" + GetHexVersonString(this._PicVer, 0x000000FF, 3, 0, false, true);
                 }
-                else if (type.ImageType == IMAGETYPES.FPGAHardware)
+                else if (type.ImageType == IMAGETYPES.FPGAHardwareImage)
                 {
                     return GetFPGAHardwareImageVersion();
                 }
-                else if (type.ImageType == IMAGETYPES.FPGASoftware)
+                else if (type.ImageType == IMAGETYPES.FPGASoftwareImage)
                 {
                     return GetFPGASoftwareImageVersion();
                 }
-                else if (type.ImageType == IMAGETYPES.ConfigurationImages || type.ImageType == IMAGETYPES.HartwareConfigurationImages)
+                else if (type.ImageType == IMAGETYPES.JobTypeConfig || type.ImageType == IMAGETYPES.PortConfig)
                 {
 
                     // Runs before the version lookup, so ImageFileAddresses already points at this
                     // unit's addresses when the update starts, even if no version string matches.
                     this.UpdateFlashAddress(type); //must update the flash address for image updates.
 
-                    if (type.ImageType == IMAGETYPES.ConfigurationImages)
+                    if (type.ImageType == IMAGETYPES.JobTypeConfig)
                     { 
                         return GetConfigurationVersion(_SecVerSet);
                     }
-                    else if (type.DisplayName == HardwareImagePredefined.PredefinedDisplayNames[IMAGETYPES.HartwareConfigurationImages] + "2")
+                    else if (type.DisplayName == HardwareImagePredefined.PredefinedDisplayNames[IMAGETYPES.PortConfig] + "2")
                     {
                         return GetConfigurationVersion(_SecVerSet2);
                     }
-                    else if (type.DisplayName == HardwareImagePredefined.PredefinedDisplayNames[IMAGETYPES.HartwareConfigurationImages] + "3")
+                    else if (type.DisplayName == HardwareImagePredefined.PredefinedDisplayNames[IMAGETYPES.PortConfig] + "3")
                     {
                         return GetConfigurationVersion(_SecVerSet3);
                     }
-                    else if (type.DisplayName == HardwareImagePredefined.PredefinedDisplayNames[IMAGETYPES.HartwareConfigurationImages] + "4")
+                    else if (type.DisplayName == HardwareImagePredefined.PredefinedDisplayNames[IMAGETYPES.PortConfig] + "4")
                     {
                         return GetConfigurationVersion(_SecVerSet4);
                     }
@@ -342,13 +342,13 @@ namespace AldaNia.Model
 
             string version = string.Empty;
             // header version info
-            if (type == IMAGETYPES.Main)
+            if (type == IMAGETYPES.MainSoftwareImage)
             {
                 return GetMainImageVersion();
             }
             else
             {
-                if (type == IMAGETYPES.Microprocessor)
+                if (type == IMAGETYPES.PicSoftwareImage)
                 {
                     if (this.isSolo)
                     {
@@ -362,21 +362,21 @@ namespace AldaNia.Model
                         return GetHexVersonString(this._BtVer, UInt32.MaxValue, 3, 8, false, false) + "-" + GetHexVersonString(this._BtVer, 0x000000FF, 3, 0, false, false);
                     }
                 }
-                else if (type == IMAGETYPES.BlueTooth)
+                else if (type == IMAGETYPES.BluetoothSoftwareImage)
                 {
                     return GetHexVersonString(this._PicVer, UInt32.MaxValue, 3, 8, false, false) + "-" + GetHexVersonString(this._PicVer, 0x000000FF, 3, 0, false, true);
                 }
-                else if (type == IMAGETYPES.FPGAHardware)
+                else if (type == IMAGETYPES.FPGAHardwareImage)
                 {
                     return GetFPGAHardwareImageVersion();
                 }
-                else if (type == IMAGETYPES.FPGASoftware)
+                else if (type == IMAGETYPES.FPGASoftwareImage)
                 {
                     return GetFPGASoftwareImageVersion();
                 }
-                else if (type == IMAGETYPES.ConfigurationImages || type == IMAGETYPES.HartwareConfigurationImages)
+                else if (type == IMAGETYPES.JobTypeConfig || type == IMAGETYPES.PortConfig)
                 {
-                    if (type == IMAGETYPES.ConfigurationImages)
+                    if (type == IMAGETYPES.JobTypeConfig)
                     {
                         // A non-short-circuit &. Both operands are plain bools, so the result
                         // matches &&.
@@ -387,7 +387,7 @@ namespace AldaNia.Model
 
                         return GetConfigurationVersion(_SecVerSet);
                     }
-                    else if (displayName == HardwareImagePredefined.PredefinedDisplayNames[IMAGETYPES.HartwareConfigurationImages] + "2")
+                    else if (displayName == HardwareImagePredefined.PredefinedDisplayNames[IMAGETYPES.PortConfig] + "2")
                     {
                         if (this.UnSecuredFeatureSupported & thorPort)
                         {
@@ -396,7 +396,7 @@ namespace AldaNia.Model
 
                         return GetConfigurationVersion(_SecVerSet2);
                     }
-                    else if (displayName == HardwareImagePredefined.PredefinedDisplayNames[IMAGETYPES.HartwareConfigurationImages] + "3")
+                    else if (displayName == HardwareImagePredefined.PredefinedDisplayNames[IMAGETYPES.PortConfig] + "3")
                     {
                         if (this.UnSecuredFeatureSupported & thorPort)
                         {
@@ -405,7 +405,7 @@ namespace AldaNia.Model
 
                         return GetConfigurationVersion(_SecVerSet3);
                     }
-                    else if (displayName == HardwareImagePredefined.PredefinedDisplayNames[IMAGETYPES.HartwareConfigurationImages] + "4")
+                    else if (displayName == HardwareImagePredefined.PredefinedDisplayNames[IMAGETYPES.PortConfig] + "4")
                     {
                         if (this.UnSecuredFeatureSupported & thorPort)
                         {
