@@ -28,5 +28,14 @@ namespace AldaNia.Model
         {
             return Read("WebApiBaseUrl");
         }
+
+        /// <summary>
+        /// The base address of the SendGrid API (SendGrid's own when the setting is absent).
+        /// </summary>
+        public static string ReadSendGridHost()
+        {
+            var host = Read("SendGridHost");
+            return host.Length > 0 ? host : "https://api.sendgrid.com";
+        }
     }
 }
