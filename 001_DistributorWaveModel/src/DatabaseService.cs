@@ -565,8 +565,7 @@ namespace DistributorWave.Model
                                         band = reader.GetString(5);
                                     }
 
-                                    SkuOperator skuOperator = new SkuOperator(operatorCode, operatorName, countryCode,
-                                        countryName, operatorType, band);
+                                    SkuOperator skuOperator = new SkuOperator(operatorType, operatorName, string.Empty, operatorCode);
                                     list.Add(skuOperator);
                                 }
                             }
