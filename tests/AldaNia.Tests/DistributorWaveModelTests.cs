@@ -63,7 +63,7 @@ namespace AldaNia.Tests
         public void GetConnectionString_PutsCredentialsIntoConfiguredString()
         {
             // testhost.dll.config sets DestiDBConnectionString with empty User Id and Password.
-            Assert.Equal("Data Source=127.0.0.1;Initial Catalog=PartnerDB-test;User Id=" + ConnectionStringManager.USERNAME
+            Assert.Equal("Data Source=127.0.0.1;Initial Catalog=PartnerDB;User Id=" + ConnectionStringManager.USERNAME
                 + ";Password=" + ConnectionStringManager.PASSWORD + ";", ConnectionStringManager.GetConnectionString());
         }
 
