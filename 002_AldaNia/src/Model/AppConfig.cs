@@ -75,5 +75,101 @@ namespace AldaNia.Model
             var host = Read("SendGridHost");
             return host.Length > 0 ? host : "https://api.sendgrid.com";
         }
+
+        /// <summary>
+        /// How long one receive from the IoT hub waits for a cloud-to-device message, in milliseconds.
+        /// </summary>
+        public static int ReadDeviceReceiveTimeoutInMS()
+        {
+            return int.Parse(Read("DeviceReceiveTimeoutInMS"));
+        }
+
+        /// <summary>
+        /// The unique id (hex) the Cloud Connection Test uses as its device on the relay and the IoT hub.
+        /// </summary>
+        public static string ReadDeviceID()
+        {
+            return Read("DeviceID");
+        }
+
+        /// <summary>
+        /// The NTP server the Cloud Connection Test queries (host, or host:port).
+        /// </summary>
+        public static string ReadNTPServerURL()
+        {
+            return Read("NTPServerURL");
+        }
+
+        /// <summary>
+        /// The base address of the time API.
+        /// </summary>
+        public static string ReadTimeAPIBaseURL()
+        {
+            return Read("TimeAPIBaseURL");
+        }
+
+        /// <summary>
+        /// The path of the time API's method, relative to its base address.
+        /// </summary>
+        public static string ReadTimeAPIMethod()
+        {
+            return Read("TimeAPIMethod");
+        }
+
+        /// <summary>
+        /// The address of the blob storage file the Cloud Connection Test downloads.
+        /// </summary>
+        public static string ReadBlobTestUrl()
+        {
+            return Read("BlobTestUrl");
+        }
+
+        /// <summary>
+        /// The name of the web-socket relay server (its azurewebsites.net host name).
+        /// </summary>
+        public static string ReadWebSocketServerName()
+        {
+            return Read("WebSocketServerName");
+        }
+
+        /// <summary>
+        /// How many times in all a web-socket connect is tried.
+        /// </summary>
+        public static int ReadWebSocketRetryCount()
+        {
+            return int.Parse(Read("WebSocketRetryCount"));
+        }
+
+        /// <summary>
+        /// The pause between web-socket connect tries, in milliseconds.
+        /// </summary>
+        public static int ReadWebSocketRetrySleepInMS()
+        {
+            return int.Parse(Read("WebSocketRetrySleepInMS"));
+        }
+
+        /// <summary>
+        /// The wait after sending AssocSystem before the second handshake, in milliseconds.
+        /// </summary>
+        public static int ReadPostAssocSystemValidationWaitInMS()
+        {
+            return int.Parse(Read("PostAssocSystemValidationWaitInMS"));
+        }
+
+        /// <summary>
+        /// The interval of the loop that waits for the relay's poke, in milliseconds.
+        /// </summary>
+        public static int ReadPokeWaitLoopIntervalInMS()
+        {
+            return int.Parse(Read("PokeWaitLoopIntervalInMS"));
+        }
+
+        /// <summary>
+        /// How long in all the relay's poke is waited for, in milliseconds.
+        /// </summary>
+        public static int ReadPokeTotalWaitInMS()
+        {
+            return int.Parse(Read("PokeTotalWaitInMS"));
+        }
     }
 }

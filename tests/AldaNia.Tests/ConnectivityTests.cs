@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using System.Linq;
+using AldaNia.ConnectivityModel;
+using AldaNia.SeriLog;
+using Microsoft.Azure.Devices;
+using Xunit;
+
+namespace AldaNia.Tests
+{
+    /// <summary>
+    /// The Cloud Connection Test's IoT hub checks on the in-memory hub of stubs/Azure.Devices, joined
+    /// as ConnectivityTestViewViewModel.PowerOn joins them: a connection string from the handshake's
+    /// hub URL and registry key, a registrar on it and the device impersonated with that key.
+    /// </summary>
+    public class ConnectivityTests
+    {
+        private readonly IDWLogger _logger = new Logger(Path.Combine(Path.GetTempPath(), "AldaNia.Tests", "connectivity.log"));
+        private readonly string _hubUrl = $"hub-{Guid.NewGuid():N}.azure-devices.test";
+
+        [Fact]
+        public void Impersonator_SendsDebugParamRequest_ReceivesParamGetResponse()
+        {
+            const string uniqueId = "0000111229000006";
+            var impersonator = new IoTClientImpersonator(_logger, _hubUrl, uniqueId, "registry-key");
+            // Built as SendDebugMessage builds it.
+            var d2CMsg = new d2cMsg();
+            d2CMsg.hdr.uniqueID = long.Parse(uniqueId, System.Globalization.NumberStyles.HexNumber);
+            d2CMsg.hdr.version = 1;
+            d2CMsg.hdr.type = D2CMSGTYPE.D2CMSG_PARAM_GET;
+            d2CMsg.payload = new d2cMsg_Param_Get { param = PARAMTYPES.WAVE2_PARAMTYPE_DEBUG_LOGLEVEL, optarg1 = "00", optarg2 = "00", optarg3 = "00" }.ToByteArray();
+            d2CMsg.hdr.payloadSize = (uint)d2CMsg.payload.Length;
+
+            impersonator.Send(Constants.SendSWVersionPrefix + "909090", d2CMsg.ToByteArray());
+            var message = impersonator.Receive();
+
+            var sent = InMemoryIoTHub.ForHost(_hubUrl).GetEvents(uniqueId).Single();
+            Assert.Equal(Constants.SendSWVersionPrefix + "909090", sent.MessageId);
+            Assert.Equal(d2CMsg.ToByteArray(), sent.Body);
+            Assert.False(impersonator.IsConnected);
+            var response = c2dMsg.FromByteArrayEx(new BinaryReader(message.BodyStream), out C2DMSGTYPE msgType, out object parseResult);
+            Assert.Equal(C2DMSGTYPE.C2DMSG_PARAM_GET_RSP, msgType);
+            Assert.Equal(C2DMSGTYPE.C2DMSG_PARAM_GET_RSP, response.hdr.type);
+            Assert.Equal(uniqueId, string.Format("{0:X16}", response.hdr.uniqueID));
+            // Completed on receipt: a second receive finds the queue empty once its timeout passes.
+            Assert.Null(impersonator.Receive());
+        }
+
+        [Fact]
+        public void Registrar_CreatesDevice_FindsItPresent_UnknownAbsent_DuplicateThrows()
+        {
+            var connectionString = DataConverter.MakeIotConnectonString(_hubUrl, Constants.ReadRegistryKeyName, "registry-key");
+            var registrar = new IoTDeviceRegistrar(_logger, connectionString);
+
+            var info = registrar.CreateDevice("device-1");
+
+            Assert.Equal(_hubUrl, info.IoTHubUri);
+            Assert.False(string.IsNullOrEmpty(info.PrimaryKey));
+            Assert.True(registrar.IsDevicePresent("device-1"));
+            Assert.Equal(info.PrimaryKey, registrar.GetDeviceInfo("device-1").PrimaryKey);
+            Assert.False(registrar.IsDevicePresent("device-2"));
+            Assert.ThrowsAny<Exception>(() => registrar.CreateDevice("device-1"));
+        }
+    }
+}
