@@ -1,6 +1,7 @@
 using System.Windows;
 using Prism.Events;
 using AldaNia.SeriLog;
+using AldaNia.Service;
 using AldaNia.ViewModels;
 using AldaNia.Views;
 
@@ -8,11 +9,17 @@ namespace AldaNia
 {
     public partial class App : Application
     {
+        /// <summary>
+        /// The one port service of the program, for the views that take it.
+        /// </summary>
+        public ISerialEnginePortService PortService { get; private set; }
+
         private void Application_Startup(object sender, StartupEventArgs e)
         {
             var eventAggregator = new EventAggregator();
             var logger = new Logger();
             logger.LogInfo("App.Application_Startup: starting");
+            PortService = new SerialEnginePortService(logger);
             var mainWindow = new MainWindow(eventAggregator)
             {
                 DataContext = new MainWindowViewModel()

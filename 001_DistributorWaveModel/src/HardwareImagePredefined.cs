@@ -117,7 +117,12 @@ namespace DistributorWave.Model
             {IMAGETYPES.FPGAHardwareImage,        "FPGA Hardware Image"},
             {IMAGETYPES.FPGASoftwareImage,        "FPGA Software Image"},
             {IMAGETYPES.MultiCUQREImage,        "Multiple CU"},
-            {IMAGETYPES.PortConfig,        "PortConfig"}
+            {IMAGETYPES.PortConfig,        "PortConfig"},
+            {IMAGETYPES.Siren,        "Siren"},
+            {IMAGETYPES.NCU,        "NCU"},
+            {IMAGETYPES.NCUS,        "NCUS"},
+            {IMAGETYPES.DevConfigThaiLand,        "Device Config Thailand"},
+            {IMAGETYPES.ProvisionSettingDownload,        "Provision Setting"}
         };
 
     }

@@ -17,7 +17,12 @@ namespace DistributorWave.Model
         FPGAHardwareImage,
         FPGASoftwareImage,
         MultiCUQREImage,
-        PortConfig
+        PortConfig,
+        Siren,
+        NCU,
+        NCUS,
+        DevConfigThaiLand,
+        ProvisionSettingDownload
     }
 
     /// <summary>

@@ -66,5 +66,43 @@ namespace AldaNia.Model
 
             return false;
         }
+
+        /// <summary>
+        /// The physical ports the serial engine is set up with, comma-separated in
+        /// SerialEnginePhysicalPorts; empty when the setting names none.
+        /// </summary>
+        public static string[] ReadSerialEnginePhysicalPorts()
+        {
+            return Read("SerialEnginePhysicalPorts").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+        }
+
+        /// <summary>
+        /// Milliseconds between two rounds of port polling (and of upload progress), from
+        /// PortsPollingIntervalInMS; 1000 when it is not set.
+        /// </summary>
+        public static int ReadPortsPollingIntervalInMS()
+        {
+            return int.TryParse(Read("PortsPollingIntervalInMS"), out var interval) && interval > 0 ? interval : 1000;
+        }
+
+        /// <summary>
+        /// The serial engine's register definition file (SerialEngineRegXml), relative to the program;
+        /// empty when not set.
+        /// </summary>
+        public static string ReadSerialEngineRegXml()
+        {
+            var file = Read("SerialEngineRegXml");
+            return file.Length == 0 ? file : System.IO.Path.Combine(AppContext.BaseDirectory, file);
+        }
+
+        /// <summary>
+        /// The serial engine's debug settings file (SerialEngineDebugXml), relative to the program;
+        /// empty when not set.
+        /// </summary>
+        public static string ReadSerialEngineDebugXml()
+        {
+            var file = Read("SerialEngineDebugXml");
+            return file.Length == 0 ? file : System.IO.Path.Combine(AppContext.BaseDirectory, file);
+        }
     }
 }

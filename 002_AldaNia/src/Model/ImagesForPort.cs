@@ -37,7 +37,7 @@ namespace AldaNia.Model
             var imagesToBeRemoved = new List<DordefenEmbeddedImage>();
             foreach (var image in Enumerable.Reverse(Images))
             {
-                if (image.ImageType == IMAGETYPES.Bluetooth || image.ImageType == IMAGETYPES.Siren || image.ImageType == IMAGETYPES.NCU
+                if (image.ImageType == IMAGETYPES.BluetoothSoftwareImage || image.ImageType == IMAGETYPES.Siren || image.ImageType == IMAGETYPES.NCU
                     || image.ImageType == IMAGETYPES.NCUS || image.ImageType == IMAGETYPES.DevConfigThaiLand || image.ImageType == IMAGETYPES.ProvisionSettingDownload)
                 {
                     imagesToBeRemoved.Add(image);
@@ -52,7 +52,7 @@ namespace AldaNia.Model
         {
             foreach (var image in Images)
             {
-                if (image.ImageType == IMAGETYPES.Bluetooth)
+                if (image.ImageType == IMAGETYPES.BluetoothSoftwareImage)
                 {
                     // The break must follow Remove, since the enumerator cannot continue after the
                     // list changes. Only the first Bluetooth image is removed.
