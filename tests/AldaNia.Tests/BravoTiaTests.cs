@@ -4,6 +4,7 @@ using Xunit;
 
 namespace AldaNia.Tests
 {
+    [Collection("SerialEngine")]     // PortServiceTests write the same mapping file
     public class BravoTiaTests
     {
         private static BravoTiaMappingProcessor ReadMappingFile()

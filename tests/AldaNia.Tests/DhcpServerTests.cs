@@ -12,6 +12,7 @@ namespace AldaNia.Tests
     /// <summary>
     /// CreateDHCPServer on 127.0.0.1:67 (needs root), with a DHCP client on loopback.
     /// </summary>
+    [Collection("SerialEngine")]     // PortServiceTests start the DHCP server on 127.0.0.1:67 too
     public class DhcpServerTests
     {
         private static readonly IPEndPoint Server = new IPEndPoint(IPAddress.Loopback, 67);
@@ -129,7 +130,7 @@ namespace AldaNia.Tests
             return null;
         }
 
-        private class FixedAddress : IDHCPIpAddress
+        internal class FixedAddress : IDHCPIpAddress
         {
             private readonly string _start;
             private readonly string _end;

@@ -27,7 +27,7 @@ namespace AldaNia.Tests
         /// A unit whose id is its name's hash, with the register map the ports use, its five secured
         /// and five unsecured part-number words, and the unsecured feature bit.
         /// </summary>
-        private static string Unit(string phys, string logical, string securedPN, string unsecuredPN, bool unsecuredSupported = true)
+        internal static string Unit(string phys, string logical, string securedPN, string unsecuredPN, bool unsecuredSupported = true)
         {
             var lines = new List<string>
             {
@@ -46,14 +46,14 @@ namespace AldaNia.Tests
             return string.Join("\n", lines);
         }
 
-        private static void SetUnits(params string[] units)
+        internal static void SetUnits(params string[] units)
         {
             // Written whole and then renamed, so that the stand-in never reads half a file.
             File.WriteAllText(ControlFile + ".new", $"window {P.PcCtrl_WaveId} {P.PcCtrl_WaveData}\nreboot {P.PcCtrl_Reset} 100\n" + string.Join("\n", units) + "\n");
             File.Move(ControlFile + ".new", ControlFile, true);
         }
 
-        private static ulong Id(string phys, string logical)
+        internal static ulong Id(string phys, string logical)
         {
             return 0x1000000000000000UL | (ulong)(uint)(phys + logical).GetHashCode() << 8;
         }
@@ -61,13 +61,13 @@ namespace AldaNia.Tests
         /// <summary>
         /// Word i of a part number as the unit holds it: four ASCII characters, the first in the top byte.
         /// </summary>
-        private static uint Word(string text, uint i)
+        internal static uint Word(string text, uint i)
         {
             var c = (text + new string('\0', 20)).Substring((int)i * 4, 4);
             return (uint)(c[0] << 24 | c[1] << 16 | c[2] << 8 | c[3]);
         }
 
-        private static void Open(SerialEnginePort port)
+        internal static void Open(SerialEnginePort port)
         {
             var ret = SerialEngineReturn.ParseXML(SerialEngine.OpenSerialEnginePort(port.PhysicalPortName, port.LogicalPortName, port.PortName));
             Assert.True(ret.Status, ret.Message);
