@@ -106,14 +106,18 @@ namespace AldaNia.Service
         #region ports and polling
 
         /// <summary>
-        /// The connected Ares coverage unit (found by Ares CU or all-ports polling), or null.
+        /// The Ares coverage unit Ares CU polling found, else the first that answers under an Ares CU
+        /// name; null when none does.
         /// </summary>
-        public SerialEnginePort AresCuLegacyPort => ConnectedPorts().FirstOrDefault(p => IsPortCuPort(p) && !(p is SerialEngineThorCuPort));
+        public SerialEnginePort AresCuLegacyPort => ConnectedPorts().FirstOrDefault(p => IsPortCuPort(p) && !(p is SerialEngineThorCuPort))
+            ?? FirstAnswering(AresPorts("AresCU"));
 
         /// <summary>
-        /// The connected Ares network unit (found by all-ports polling), or null.
+        /// The Ares network unit polling found, else the first that answers under an Ares NU name; null
+        /// when none does.
         /// </summary>
-        public SerialEnginePort AresNuLegacyPort => ConnectedPorts().FirstOrDefault(p => IsPortNuPort(p) && !(p is SerialEngineThorNUPort));
+        public SerialEnginePort AresNuLegacyPort => ConnectedPorts().FirstOrDefault(p => IsPortNuPort(p) && !(p is SerialEngineThorNUPort))
+            ?? FirstAnswering(AresPorts("AresNU"));
 
         public void StartAllPortsPolling()
         {
@@ -920,9 +924,7 @@ namespace AldaNia.Service
         /// </summary>
         public void CreateThorNuPort()
         {
-            EnsureEngineInitialized();
-            _thorNuPort = ThorNuPorts(PhysicalPortNames()).OfType<SerialEngineThorNUPort>()
-                .FirstOrDefault(p => Open(p.PhysicalPortName, p.LogicalPortName, p.PortName, false) && p.CheckToMakeSureSerialEngineIsReallyConnected(1));
+            _thorNuPort = (SerialEngineThorNUPort)FirstAnswering(ThorNuPorts(PhysicalPortNames()));
             _logger.LogInfo($"SerialEnginePortService.CreateThorNuPort: {_thorNuPort?.PhysicalPortName ?? "no Thor NU unit"}");
         }
 
@@ -1189,6 +1191,12 @@ namespace AldaNia.Service
             return PredefinedEthernetPortsValue.RemoveComputerOwnIPAddress(pool, PredefinedEthernetPortsValue.GetAllLocalIPv4(NetworkInterfaceType.Ethernet));
         }
 
+        private SerialEnginePort FirstAnswering(IEnumerable<SerialEnginePort> ports)
+        {
+            EnsureEngineInitialized();
+            return ports.FirstOrDefault(p => Open(p.PhysicalPortName, p.LogicalPortName, p.PortName, false) && p.CheckToMakeSureSerialEngineIsReallyConnected(1));
+        }
+
         private bool Open(string physicalName, string logicalName, string portName, bool overTcp)
         {
             var reply = overTcp ? SerialEngine.OpenTcpPort(physicalName, logicalName, portName)
@@ -1414,7 +1422,8 @@ namespace AldaNia.Service
         /// </summary>
         private List<DordefenBand> ReadBands(string list, string prefix)
         {
-            var port = ConnectedPorts().OfType<SerialEngineThorNUPort>().FirstOrDefault() ?? AresNuLegacyPort ?? ThorNuPort();
+            var port = ConnectedPorts().OfType<SerialEngineThorNUPort>().FirstOrDefault() ?? AresNuLegacyPort
+                ?? throw new InvalidOperationException("No NU unit is connected.");
             var bands = new List<DordefenBand>();
             for (int i = 0; ; i++)
             {
