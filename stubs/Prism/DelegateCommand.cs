@@ -1,6 +1,7 @@
 // Stand-in for Prism's Prism.Commands.DelegateCommand and DelegateCommand<T> (Prism is not served here):
 // only the members the project calls.
 using System;
+using System.Threading;
 using System.Windows.Input;
 
 namespace Prism.Commands
@@ -9,6 +10,7 @@ namespace Prism.Commands
     {
         private readonly Action<T> _execute;
         private readonly Func<T, bool> _canExecute;
+        private readonly SynchronizationContext _synchronizationContext = SynchronizationContext.Current;
 
         public event EventHandler CanExecuteChanged;
 
@@ -22,7 +24,20 @@ namespace Prism.Commands
 
         public void Execute(T parameter) => _execute(parameter);
 
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+        /// <summary>
+        /// Raised on the context the command was created on (the UI thread), whichever thread calls it.
+        /// </summary>
+        public void RaiseCanExecuteChanged()
+        {
+            if (_synchronizationContext != null && _synchronizationContext != SynchronizationContext.Current)
+            {
+                _synchronizationContext.Post(_ => CanExecuteChanged?.Invoke(this, EventArgs.Empty), null);
+            }
+            else
+            {
+                CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
 
         bool ICommand.CanExecute(object parameter) => CanExecute(parameter is T value ? value : default);
 
