@@ -7,5 +7,8 @@ var builder = WebApplication.CreateBuilder(args);
 var app = builder.Build();
 
 app.MapSendGrid();
+app.MapWebApi();
+app.MapConfigServer();
+app.MapBlobStorage();
 
 app.Run();

@@ -75,5 +75,31 @@ namespace AldaNia.Model
             var host = Read("SendGridHost");
             return host.Length > 0 ? host : "https://api.sendgrid.com";
         }
+
+        /// <summary>
+        /// Setting keys of the image downloads, read with ReadAppConfig: the blob storage folder of
+        /// the image versions, the config server's secure (per unit) and unsecure config addresses,
+        /// and its unsecure port config address.
+        /// </summary>
+        public const string CLOUDBASEURL = "CloudBaseUrl";
+        public const string BASESECURECONFIGIMAGEURL = "BaseSecureConfigImageUrl";
+        public const string BASEUNSECURECONFIGIMAGEURL = "BaseUnsecureConfigImageUrl";
+        public const string BASEUNSECUREPORTCONFIGIMAGEURL = "BaseUnsecurePortConfigImageUrl";
+
+        /// <summary>
+        /// The setting of the given key; empty when absent.
+        /// </summary>
+        public static string ReadAppConfig(string key)
+        {
+            return Read(key);
+        }
+
+        /// <summary>
+        /// The SAS query (from "?") appended to a blob address to download it.
+        /// </summary>
+        public static string ReadDownloadSAS()
+        {
+            return Read("DownloadSAS");
+        }
     }
 }

@@ -50,6 +50,12 @@ namespace AldaNia.Model
                 return string.Empty;
             }
 
+            return GetLoginAccessToken();
+        }
+
+        // Kept apart from GetAccessToken so that a method needing no login never loads WPF.
+        private static string GetLoginAccessToken()
+        {
             // Else check how AppConfig say.
             if (AppConfig.ReadNeedLogin())
             {

@@ -28,7 +28,7 @@ namespace AldaNia.Service
 
         /// <summary>
         /// Rebuilds SoftwareImages so every non-config image keeps its order and a single config
-        /// image goes last. If the list holds several MAIN_CONFIG or PORTS_CONFIG entries, only the
+        /// image goes last. If the list holds several JobTypeConfig or PortConfig entries, only the
         /// last one seen is kept and the rest are dropped.
         /// </summary>
         private void ReArrangeSequence(SoftwareImagesWithAprrovedJobID resultModel)
@@ -37,12 +37,12 @@ namespace AldaNia.Service
             SoftwareUpdateFileType portConfig = null;
             foreach( var imageFileType in resultModel.SoftwareImages )
             {
-                if( imageFileType.ImageType == IMAGETYPES.MAIN_CONFIG || imageFileType.ImageType == IMAGETYPES.PORTS_CONFIG )
+                if( imageFileType.ImageType == IMAGETYPES.JobTypeConfig || imageFileType.ImageType == IMAGETYPES.PortConfig )
                 {
                     portConfig = imageFileType;
                     // Only a main config is forced onto port 1, and each of its files gets the
                     // same port so file and image agree.
-                    if( imageFileType.ImageType == IMAGETYPES.MAIN_CONFIG )
+                    if( imageFileType.ImageType == IMAGETYPES.JobTypeConfig )
                     {
                         portConfig.PortID = 1;
                         foreach( var imageFile in portConfig.Files )
@@ -103,7 +103,7 @@ namespace AldaNia.Service
         }
 
         /// <summary>
-        /// Appends one PORTS_CONFIG image per port config, each holding one file per MAIN_CONFIG
+        /// Appends one PortConfig image per port config, each holding one file per JobTypeConfig
         /// file name and sharing the main config's part number and master unique id.
         /// </summary>
         public static void AddPortConfigsToSoftwareImages(ref SoftwareImagesWithAprrovedJobID result, List<PortConfig> portConfigs, 
@@ -133,14 +133,14 @@ namespace AldaNia.Service
 
                 SoftwareUpdateFileType portImageType = new SoftwareUpdateFileType
                 {
-                    ImageType = IMAGETYPES.PORTS_CONFIG,
+                    ImageType = IMAGETYPES.PortConfig,
                     PortID = portConfig.PortID,
                     SAS = string.Empty,
                     FileVersion = portConfig.JobType,
-                    DisplayName = $"{HardwareImagePredefined.PredefinedDisplayNames[IMAGETYPES.PORTS_CONFIG]}{portConfig.PortID}",
+                    DisplayName = $"{HardwareImagePredefined.PredefinedDisplayNames[IMAGETYPES.PortConfig]}{portConfig.PortID}",
                     Files = new List<ImageFile>()
                 };
-                foreach( var filename in BuildUpgradeFilelistFromSKU.ImageFileNames[IMAGETYPES.MAIN_CONFIG] )
+                foreach( var filename in BuildUpgradeFilelistFromSKU.ImageFileNames[IMAGETYPES.JobTypeConfig] )
                 {
                     ImageFile imageFile = new ImageFile
                     {

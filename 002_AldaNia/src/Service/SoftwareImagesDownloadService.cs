@@ -41,7 +41,7 @@ namespace AldaNia.Service
             _logger.LogInfo( $"DownloadImageSync: {image.ImageType}, {image.FileVersion}" );
             // Config images go to the config server by file name; any other type is fetched from
             // cloud storage.
-            if( image.ImageType == IMAGETYPES.MAIN_CONFIG || image.ImageType == IMAGETYPES.PORTS_CONFIG )
+            if( image.ImageType == IMAGETYPES.JobTypeConfig || image.ImageType == IMAGETYPES.PortConfig )
             {
                 DownloadConfigImageSync( image );
             }
@@ -63,7 +63,7 @@ namespace AldaNia.Service
         {
             _logger.LogInfo( $"DownloadImageSync: {image.ImageType}, {image.FileVersion}" );
 
-            if( image.ImageType == IMAGETYPES.MAIN_CONFIG || image.ImageType == IMAGETYPES.PORTS_CONFIG )
+            if( image.ImageType == IMAGETYPES.JobTypeConfig || image.ImageType == IMAGETYPES.PortConfig )
             {
                 DownloadConfigImageSyncToFile( image, folderToSaveTo );
             }
@@ -75,11 +75,11 @@ namespace AldaNia.Service
 
         private void DownloadConfigImageSync( DordefenEmbeddedImage image )
         {
-            if( image.ImageType == IMAGETYPES.MAIN_CONFIG )
+            if( image.ImageType == IMAGETYPES.JobTypeConfig )
             {
                 DownloadMainConfigFile( image );
             }
-            else if( image.ImageType == IMAGETYPES.PORTS_CONFIG )
+            else if( image.ImageType == IMAGETYPES.PortConfig )
             {
                 DownLoadPortConfig( image );
             }
@@ -87,11 +87,11 @@ namespace AldaNia.Service
 
         private void DownloadConfigImageSyncToFile( DordefenEmbeddedImage image, string folderToSaveTo )
         {
-            if( image.ImageType == IMAGETYPES.MAIN_CONFIG )
+            if( image.ImageType == IMAGETYPES.JobTypeConfig )
             {
                 DownloadMainConfigToFile( image, folderToSaveTo );
             }
-            else if( image.ImageType == IMAGETYPES.PORTS_CONFIG )
+            else if( image.ImageType == IMAGETYPES.PortConfig )
             {
                 DownLoadPortConfigToFile( image, folderToSaveTo );
             }
