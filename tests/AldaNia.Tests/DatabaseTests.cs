@@ -215,7 +215,7 @@ namespace AldaNia.Tests
             Assert.Equal("1", Sql("SELECT count(*)::text FROM sites WHERE site_id = @p0", siteId));
         }
 
-        private static ulong NewUnitId()
+        internal static ulong NewUnitId()
         {
             return (ulong)Random.Shared.NextInt64(1, long.MaxValue);
         }
@@ -223,19 +223,19 @@ namespace AldaNia.Tests
         /// <summary>
         /// A SKU of this run, "592" then 8 hex digits, the given lock digit (character 11) and 6 more.
         /// </summary>
-        private static string NewSku(char lockDigit)
+        internal static string NewSku(char lockDigit)
         {
             string token = Guid.NewGuid().ToString("N").ToUpperInvariant();
             return $"592{token.Substring(0, 8)}{lockDigit}{token.Substring(8, 6)}";
         }
 
-        private static int NewJob(string sku, string partNumberWithRevision = null)
+        internal static int NewJob(string sku, string partNumberWithRevision = null)
         {
             return int.Parse(Sql("INSERT INTO jobs (job_name, part_number, part_number_with_revision, approved) VALUES (@p0, @p1, @p2, true) " +
                 "RETURNING job_id::text", "Job " + sku, sku, partNumberWithRevision ?? sku));
         }
 
-        private static void AddImages(int jobId, string uniqueId, params (IMAGETYPES Type, string Version)[] images)
+        internal static void AddImages(int jobId, string uniqueId, params (IMAGETYPES Type, string Version)[] images)
         {
             foreach ((IMAGETYPES type, string version) in images)
             {
@@ -248,7 +248,7 @@ namespace AldaNia.Tests
         /// Runs one statement with @p0, @p1... on the stand-in and gives the first column of its first
         /// row as text, or null.
         /// </summary>
-        private static string Sql(string sql, params object[] values)
+        internal static string Sql(string sql, params object[] values)
         {
             using (SqlConnection cn = SqlHelper.OpenSqlConnection(ConnectionString))
             using (SqlCommand cmd = new SqlCommand(sql, cn))
