@@ -24,6 +24,7 @@ namespace AldaNia
             {
                 DataContext = new MainWindowViewModel()
             };
+            mainWindow.ConnectivityTestView.DataContext = new ConnectivityTestViewViewModel(eventAggregator, logger, PortService);
             mainWindow.ApnView.DataContext = new APNViewViewModel(eventAggregator, logger, PortService);
             MainWindow = mainWindow;
             mainWindow.Show();

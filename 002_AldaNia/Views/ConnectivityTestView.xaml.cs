@@ -1,18 +1,26 @@
 using System;
 using System.Windows.Controls;
 using AldaNia.ConnectivityModel;
+using AldaNia.ViewModels;
 
 namespace AldaNia.Views
 {
     /// <summary>
     /// The Cloud Connection Test tab. Its text box is the progress output of the test run, written
-    /// from any thread through IAppendMessage.
+    /// from any thread through IAppendMessage; the view hands itself to its view model as that output.
     /// </summary>
     public partial class ConnectivityTestView : UserControl, IAppendMessage
     {
         public ConnectivityTestView()
         {
             InitializeComponent();
+            DataContextChanged += (sender, e) =>
+            {
+                if (e.NewValue is ConnectivityTestViewViewModel viewModel)
+                {
+                    viewModel.SetTextMessageOutputInterface(this);
+                }
+            };
         }
 
         /// <summary>

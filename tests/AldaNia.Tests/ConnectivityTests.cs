@@ -1,8 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using AldaNia.ConnectivityModel;
+using AldaNia.Model;
 using AldaNia.SeriLog;
+using DistributorWave.HardwareInterface.BlobStorage;
 using Microsoft.Azure.Devices;
 using Xunit;
 
@@ -11,7 +14,8 @@ namespace AldaNia.Tests
     /// <summary>
     /// The Cloud Connection Test's IoT hub checks on the in-memory hub of stubs/Azure.Devices, joined
     /// as ConnectivityTestViewViewModel.PowerOn joins them: a connection string from the handshake's
-    /// hub URL and registry key, a registrar on it and the device impersonated with that key.
+    /// hub URL and registry key, a registrar on it and the device impersonated with that key; and its
+    /// blob download from stubs/Cloud's blob storage (started by .ci/test).
     /// </summary>
     public class ConnectivityTests
     {
@@ -60,6 +64,26 @@ namespace AldaNia.Tests
             Assert.Equal(info.PrimaryKey, registrar.GetDeviceInfo("device-1").PrimaryKey);
             Assert.False(registrar.IsDevicePresent("device-2"));
             Assert.ThrowsAny<Exception>(() => registrar.CreateDevice("device-1"));
+        }
+
+        [Fact]
+        public void BlobTestDownload_FetchesTheBlobTestFileAndSavesIt_AMissingBlobGivesNull()
+        {
+            byte[] blob = Guid.NewGuid().ToByteArray();
+            using (var http = new HttpClient())
+            {
+                http.PutAsync(AppConfig.ReadBlobTestUrl(), new ByteArrayContent(blob)).Result.EnsureSuccessStatusCode();
+            }
+            string fileName = Path.Combine(Path.GetTempPath(), $"blobtest-{Guid.NewGuid():N}.sec");
+
+            // As TestBlobDownload downloads it.
+            byte[] blobBytes = new ImageFileDownloader(AppConfig.ReadBlobTestUrl(), fileName, _logger).DownloadData(1000);
+
+            Assert.Equal(blob, blobBytes);
+            Assert.Equal(blob, File.ReadAllBytes(fileName));
+            File.Delete(fileName);
+            Assert.Null(new ImageFileDownloader(AppConfig.ReadBlobTestUrl().Replace("blobtest.sec", "missing.sec"), fileName, _logger).DownloadData(1000));
+            Assert.False(File.Exists(fileName));
         }
     }
 }

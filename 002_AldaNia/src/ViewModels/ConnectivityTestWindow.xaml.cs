@@ -4,6 +4,7 @@ using AldaNia.SeriLog;
 using AldaNia.Service;
 using AldaNia.ViewModels;
 using AldaNia.Views;
+using DistributorWave.HardwareInterface.BlobStorage;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
@@ -380,7 +381,7 @@ namespace AldaNia.ViewModels
 
                     string fileName = System.IO.Directory.GetCurrentDirectory() + "\\blobtest.sec";
 
-                    FileDownloader fileDownloader = new FileDownloader(uri,fileName,_logger);
+                    ImageFileDownloader fileDownloader = new ImageFileDownloader(uri,fileName,_logger);
 
                     // The argument 1000 is passed through to FileDownloader unchanged.
                     Byte[] blobBytes = fileDownloader.DownloadData(1000);
