@@ -9,16 +9,15 @@ namespace NtpClient
 {
     public class NtpConnection
     {
-        private const int DefaultPort = 123;
+        private const int Port = 123;
         private const int PacketSize = 48;
         private const int ReceiveTimeoutInMS = 5000;
         private static readonly DateTime Era0 = new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
         private readonly string _host;
-        private readonly int _port;
 
         /// <summary>
-        /// server is a host name or address, optionally followed by ":port" (default 123).
+        /// server is a host name or address.
         /// </summary>
         public NtpConnection(string server)
         {
@@ -27,13 +26,6 @@ namespace NtpClient
                 throw new ArgumentException("NTP server is empty");
             }
             _host = server.Trim();
-            _port = DefaultPort;
-            int colon = _host.LastIndexOf(':');
-            if (colon > 0 && _host.IndexOf(':') == colon && int.TryParse(_host.Substring(colon + 1), out int port))
-            {
-                _port = port;
-                _host = _host.Substring(0, colon);
-            }
         }
 
         /// <summary>
@@ -50,23 +42,23 @@ namespace NtpClient
             using (var udp = new UdpClient())
             {
                 udp.Client.ReceiveTimeout = ReceiveTimeoutInMS;
-                udp.Connect(_host, _port);
+                udp.Connect(_host, Port);
                 udp.Send(request, request.Length);
                 var remote = new IPEndPoint(IPAddress.Any, 0);
                 var reply = udp.Receive(ref remote);
 
                 if (reply.Length < PacketSize || (reply[0] & 0x07) != 4)
                 {
-                    throw new InvalidOperationException($"NTP server {_host}:{_port} sent no server reply");
+                    throw new InvalidOperationException($"NTP server {_host} sent no server reply");
                 }
                 // The reply's originate timestamp echoes our transmit timestamp.
                 if (!reply.AsSpan(24, 8).SequenceEqual(request.AsSpan(40, 8)))
                 {
-                    throw new InvalidOperationException($"NTP server {_host}:{_port} answered another request");
+                    throw new InvalidOperationException($"NTP server {_host} answered another request");
                 }
                 if (reply[1] == 0)
                 {
-                    throw new InvalidOperationException($"NTP server {_host}:{_port} refused the request (stratum 0)");
+                    throw new InvalidOperationException($"NTP server {_host} refused the request (stratum 0)");
                 }
                 return ReadTimestamp(reply, 40);
             }

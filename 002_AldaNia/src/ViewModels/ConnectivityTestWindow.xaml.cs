@@ -383,7 +383,7 @@ namespace AldaNia.ViewModels
 
                     ImageFileDownloader fileDownloader = new ImageFileDownloader(uri,fileName,_logger);
 
-                    // The argument 1000 is passed through to FileDownloader unchanged.
+                    // The argument 1000 is passed through to ImageFileDownloader unchanged.
                     Byte[] blobBytes = fileDownloader.DownloadData(1000);
 
                     if(blobBytes != null)
