@@ -1,5 +1,8 @@
+using System.Threading;
 using System.Windows;
 using Prism.Events;
+using AldaNia.ConnectivityModel;
+using AldaNia.Model;
 using AldaNia.SeriLog;
 using AldaNia.Service;
 using AldaNia.ViewModels;
@@ -19,6 +22,8 @@ namespace AldaNia
             var eventAggregator = new EventAggregator();
             var logger = new Logger();
             logger.LogInfo("App.Application_Startup: starting");
+            var context = new Context { Log = new DWLoggerLog(logger), Config = new AppSettingsConfig() };
+            ValidationMonitor.Monitor.StartMonitor(context, CancellationToken.None, ValidationConstraint.ReadFromFile(context.Log, AppConfig.ReadValidationConstraintsFile()));
             PortService = new SerialEnginePortService(logger);
             var mainWindow = new MainWindow(eventAggregator)
             {
@@ -28,6 +33,11 @@ namespace AldaNia
             mainWindow.ApnView.DataContext = new APNViewViewModel(eventAggregator, logger, PortService);
             MainWindow = mainWindow;
             mainWindow.Show();
+        }
+
+        private void Application_Exit(object sender, ExitEventArgs e)
+        {
+            ValidationMonitor.Monitor.StopMonitor();
         }
     }
 }

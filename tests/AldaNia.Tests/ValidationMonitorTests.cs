@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
@@ -9,13 +8,15 @@ using System.Reflection;
 using System.Threading;
 using AldaNia.ConnectivityModel;
 using AldaNia.Model;
+using AldaNia.SeriLog;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace AldaNia.Tests
 {
     /// <summary>
-    /// The validation monitor with constraints read from a CSV file; mail goes to stubs/Cloud's SendGrid route.
+    /// The validation monitor, started as App starts it: the program's ILog and IConfig, and the constraints
+    /// file that the settings name; mail goes to stubs/Cloud's SendGrid route.
     /// Each test adds a sentinel constraint (BlobWrite/Fail, count 1): its mail arriving shows that the data
     /// reported before it has been handled.
     /// </summary>
@@ -23,19 +24,19 @@ namespace AldaNia.Tests
     {
         static readonly HttpClient _http = new HttpClient();
         readonly string _id = Guid.NewGuid().ToString("N");
-        readonly TestLog _log = new TestLog();
+        readonly ListLogger _logger = new ListLogger();
 
         string To(string name) => $"{name}-{_id}@test.local";
 
-        Context StartMonitor(params string[] rows)
+        /// <summary>Writes the constraints file that the settings name and starts the monitor as App does.</summary>
+        void StartMonitor(params string[] rows)
         {
-            var csv = Path.Combine(Path.GetTempPath(), $"constraints-{_id}.csv");
+            var csv = AppConfig.ReadValidationConstraintsFile();
             File.WriteAllLines(csv, new[] { "ValidationType,ValidationResult,Action,ActionData,RecurrenceCount,ResetEachRecurrence" }
                 .Concat(rows).Append($"BlobWrite,Fail,SendEmail,{To("sentinel")},1,false"));
-            var context = new Context { Log = _log, Config = new TestConfig() };
-            ValidationMonitor.Monitor.StartMonitor(context, CancellationToken.None, ValidationConstraint.ReadFromFile(_log, csv));
+            var context = new Context { Log = new DWLoggerLog(_logger), Config = new AppSettingsConfig() };
+            ValidationMonitor.Monitor.StartMonitor(context, CancellationToken.None, ValidationConstraint.ReadFromFile(context.Log, AppConfig.ReadValidationConstraintsFile()));
             File.Delete(csv);
-            return context;
         }
 
         static void Report(ValidationType type, ValidationResult result, string message = "it failed") =>
@@ -133,7 +134,7 @@ namespace AldaNia.Tests
             {
                 Report(ValidationType.BlobExistenceCheck, ValidationResult.Fail);
                 Drain(1);
-                Assert.Contains(_log.Lines, l => l.StartsWith("ER Emailer.Send:") && l.Contains("not-an-address failed (400)"));
+                Assert.Contains(_logger.Lines, l => l.StartsWith("Error ER Send: Emailer.Send:") && l.Contains("not-an-address failed (400)"));
             }
             finally
             {
@@ -141,47 +142,64 @@ namespace AldaNia.Tests
             }
         }
 
-        sealed class TestLog : ILog
+        [Fact]
+        public void FailedCheck_ReportedByCloudConnectionTestClass_SendsTheRowsEmail()
         {
-            public readonly ConcurrentQueue<string> Lines = new ConcurrentQueue<string>();
-            public void BeginScope() { }
-            public void EndScope() { }
-            public int S(string caller = "") => Environment.TickCount;
-            public void E(int startTick, string caller = "") { }
-            public void I(string text, string caller = "") => Lines.Enqueue("I " + text);
-            public void Info(string text, string caller = "") => I(text);
-            public void Er(string text, string caller = "") => Lines.Enqueue("ER " + text);
-            public void Error(string text, string caller = "") => Er(text);
-            public void W(string text, string caller = "") => Lines.Enqueue("W " + text);
-            public void Warning(string text, string caller = "") => W(text);
-            public void Ex(Exception ex, string text, string caller = "") => Lines.Enqueue($"EX {text}: {ex.Message}");
-            public void Exception(Exception ex, string text, string caller = "") => Ex(ex, text);
-            public void CsvOut(params object[] args) { }
-            public void Flush() { }
-            public void SuppressInfo() { }
-            public bool ToggleInfo() => false;
+            StartMonitor($"IoTGetDeviceKey,UnexpectedException,SendEmail,{To("hub")},1,false");
+            try
+            {
+                var registrar = new IoTDeviceRegistrar(_logger, DataConverter.MakeIotConnectonString($"hub-{_id}.azure-devices.test", Constants.ReadRegistryKeyName, "registry-key"));
+                Assert.False(registrar.IsDevicePresent($"unknown-{_id}"));
+                Drain(1);
+                var mail = Assert.Single(Received(To("hub")), m => ((string)m["content"][0]["value"]).Contains($"unknown-{_id}"));
+                Assert.Equal("Validation Notification: IoTDeviceRegistrar.IsDevicePresent - IoTGetDeviceKey - UnexpectedException", (string)mail["personalizations"][0]["subject"]);
+            }
+            finally
+            {
+                ValidationMonitor.Monitor.StopMonitor();
+            }
         }
 
-        sealed class TestConfig : IConfig
+        [Fact]
+        public void Log_WritesPrefixAndCaller_InfoSwitchesOffAndOn_EndTimesFromStart()
         {
-            readonly Dictionary<string, string> _values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
-            {
-                ["sendgridApiKey"] = "SG.test-key",
-                [Constants.SendGridValidationNotificationFromEmail] = "monitor@test.local",
-                [Constants.SendGridValidationNotificationFromEmailName] = "Validation Monitor",
-            };
-            public string ConfigFile => null;
-            public string this[string key] => _values.TryGetValue(key, out var value) ? value : null;
-            public string String(string key) => this[key];
-            public int Int(string key, bool zeroIfNotFound = false) => throw new NotSupportedException();
-            public decimal Decimal(string key, bool zeroIfNotFound = false) => throw new NotSupportedException();
-            public double Double(string key, bool zeroIfNotFound) => throw new NotSupportedException();
-            public Uri Uri(string key) => throw new NotSupportedException();
-            public string SqlConnectionString(string name) => throw new NotSupportedException();
-            public string SqlConnectionString(string templateName, string serverName, string dbName, string username, string password) => throw new NotSupportedException();
-            public string BlobConnectionString(string templateName, string accountName, string accountKey) => throw new NotSupportedException();
-            public IEnumerator<KeyValuePair<string, string>> GetEnumerator() => _values.GetEnumerator();
-            IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+            var log = new DWLoggerLog(_logger);
+            log.Info("one");
+            log.SuppressInfo();
+            log.I("hidden");
+            log.W("careful");
+            Assert.False(log.ToggleInfo());
+            log.Ex(new InvalidOperationException("boom"), "failed");
+            log.E(log.S() - 250);
+            log.CsvOut("a", 1, null);
+            Assert.Equal(new[] { "Info I Log_WritesPrefixAndCaller_InfoSwitchesOffAndOn_EndTimesFromStart: one", "Warning W Log_WritesPrefixAndCaller_InfoSwitchesOffAndOn_EndTimesFromStart: careful",
+                "Error EX Log_WritesPrefixAndCaller_InfoSwitchesOffAndOn_EndTimesFromStart: failed: boom", "Info START Log_WritesPrefixAndCaller_InfoSwitchesOffAndOn_EndTimesFromStart" }, _logger.Lines.Take(4));
+            Assert.Matches(@"^Info END Log_WritesPrefixAndCaller_InfoSwitchesOffAndOn_EndTimesFromStart \(2[5-9]\d ms\)$", _logger.Lines.ElementAt(4));
+            Assert.Equal("Info a,1,", _logger.Lines.Last());
+        }
+
+        [Fact]
+        public void Config_ReadsSettingsWhateverTheCase_ConvertsThem_MissingIsZeroOnlyWhenAsked()
+        {
+            var config = new AppSettingsConfig();
+            Assert.Equal("monitor@test.local", config["SENDGRIDVALIDATIONNOTIFICATIONFROMEMAIL"]);
+            Assert.Equal(500, config.Int("DeviceReceiveTimeoutInMS"));
+            Assert.Equal(500.0, config.Double("devicereceivetimeoutinms", false));
+            Assert.Equal(20m, config.Decimal("PortsPollingIntervalInMS"));
+            Assert.Equal(5080, config.Uri("WebApiBaseUrl").Port);
+            Assert.Equal(0, config.Int("NoSuchSetting", true));
+            Assert.ThrowsAny<ArgumentException>(() => config.Int("NoSuchSetting"));
+            Assert.Contains(new KeyValuePair<string, string>("sendgridApiKey", "SG.test-key"), config);
+            Assert.EndsWith("testhost.dll.config", config.ConfigFile);
+        }
+
+        sealed class ListLogger : IDWLogger
+        {
+            public readonly ConcurrentQueue<string> Lines = new ConcurrentQueue<string>();
+            public void LogDebug(string message) => Lines.Enqueue("Debug " + message);
+            public void LogInfo(string message) => Lines.Enqueue("Info " + message);
+            public void LogWarning(string message) => Lines.Enqueue("Warning " + message);
+            public void LogError(string message) => Lines.Enqueue("Error " + message);
         }
     }
 }

@@ -39,6 +39,15 @@ namespace AldaNia.Model
         }
 
         /// <summary>
+        /// The validation monitor's constraints file (CSV: ValidationType, ValidationResult, Action,
+        /// ActionData, RecurrenceCount, ResetEachRecurrence); a relative path is taken beside the program.
+        /// </summary>
+        public static string ReadValidationConstraintsFile()
+        {
+            return System.IO.Path.Combine(AppContext.BaseDirectory, Read("ValidationConstraintsFile"));
+        }
+
+        /// <summary>
         /// The text of the DHCP server's xml settings file, named by DHCPServerXmlFile relative to
         /// the program's folder.
         /// </summary>
