@@ -68,7 +68,7 @@ namespace DistributorWave.Model
             {
                 if (jobID != 0)
                 {
-                    GetSQLSwImagesFromJobID job = new GetSQLSwImagesFromJobID(UniqueID, SQLConnectionString, jobID, false);
+                    GetSQLSwImagesFromJobID job = new GetSQLSwImagesFromJobID(UniqueID, SQLConnectionString, jobID, IsMultiCU);
 
                     Dictionary<IMAGETYPES, string> imageVersions = job.Execute();
                     foreach (KeyValuePair<IMAGETYPES, string> imageVersion in imageVersions)

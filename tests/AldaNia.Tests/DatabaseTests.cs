@@ -119,7 +119,7 @@ namespace AldaNia.Tests
 
             var build = new BuildUpgradeFilelistFromSKU(unit, sku, false, ConnectionString);
             var unknown = new BuildUpgradeFilelistFromSKU(unit, NewSku('1'), false, ConnectionString);
-            SoftwareImagesWithAprrovedJobID viaService = await _db.GetSoftwareImagesAsync(unit, sku, false);
+            SoftwareImagesWithAprrovedJobID viaService = await _db.GetSoftwareImagesAsync(unit, sku, true);
 
             Assert.Equal(jobId, build.Execute());
             Assert.Equal(new[]
@@ -130,7 +130,8 @@ namespace AldaNia.Tests
                 string.Join(", ", t.Files.Select(f => $"{f.FileName}@{f.FlashAddress:X8} {f.PartNumberWithRevision} {f.UniqueID}"))));
             Assert.Equal(0, unknown.Execute());
             Assert.Empty(unknown.SoftWareUpdateFileTypeList);
-            Assert.Equal((jobId, 2), (viaService.ApprovedJobID, viaService.SoftwareImages.Count));
+            Assert.Equal((jobId, 3, "Qre/v9"), (viaService.ApprovedJobID, viaService.SoftwareImages.Count,
+                viaService.SoftwareImages.Single(t => t.ImageType == IMAGETYPES.MultiCUQREImage).FileVersion));
         }
 
         [Fact]

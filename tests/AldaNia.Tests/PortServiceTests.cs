@@ -75,12 +75,16 @@ namespace AldaNia.Tests
                 var unplugged = Next();
                 Assert.False(unplugged.Connected);
                 Assert.False(service.ThorNuPortConnectionStatus(out uniqueId));
+                SetUnits(Unit("PS2", "NuMaster", "", ""));
+                Assert.True(Next().Connected);
             }
             finally
             {
                 service.StopAllPortsPollingAndWaitTillStop();
             }
 
+            // Stopping reports the unit it had found as gone.
+            Assert.False(Next().Connected);
             Assert.Equal(new[] { true, false }, polling);
         }
 

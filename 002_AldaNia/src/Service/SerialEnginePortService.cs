@@ -431,7 +431,9 @@ namespace AldaNia.Service
             }
             else
             {
-                port.ReadExtraConfig(param, out int portsRead);
+                // ReadExtraConfig switches the port it runs on to each port configuration's name, so it runs on a port of its own: the one polling checks keeps its name.
+                var own = port is SerialEngineThorNUPort ? new SerialEngineThorNUPort(_logger, port.PhysicalPortName, port.LogicalPortName, port.PortName) : port;
+                own.ReadExtraConfig(param, out int portsRead);
                 param.PortsRead = portsRead;
             }
 
@@ -1006,6 +1008,11 @@ namespace AldaNia.Service
             }
 
             _logger.LogInfo($"SerialEnginePortService.StopPolling: {string.Join(",", stopped.Select(p => p.Name))}");
+            foreach (var port in stopped.SelectMany(p => p.Connected))
+            {
+                PortConnected?.Invoke(port, new PortConnectedEventArgs { Connected = false });
+            }
+
             if (fireEvent)
             {
                 PollingStatusChanged?.Invoke(this, new PortsPollingArgs { Polling = false });
