@@ -244,11 +244,11 @@ namespace DistributorWave.Model
                     request.Timeout = 10000;
                     HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                     Stream stream = response.GetResponseStream();
-                    using (var br = new BinaryReader(stream))
+                    using (var ms = new MemoryStream())
                     {
-                        // Reads exactly Content-Length bytes. A response without that header
-                        // reports -1 and fails here, and the failure counts as one attempt.
-                        configData = br.ReadBytes((int)response.ContentLength);
+                        // Reads the body to its end, so a response without Content-Length works too.
+                        stream.CopyTo(ms);
+                        configData = ms.ToArray();
                     }
                     stream.Close();
                     response.Close();

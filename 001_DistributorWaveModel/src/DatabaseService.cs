@@ -347,10 +347,13 @@ namespace DistributorWave.Model
                                 {
                                     if (!reader.IsDBNull(0))
                                     {
-                                        // Port IDs are read as a tinyint column. A NULL JobType in
-                                        // column 1 makes GetString throw.
+                                        // Port IDs are read as a tinyint column.
                                         int portID = reader.GetByte(0);
-                                        string jobType = reader.GetString(1);
+                                        string jobType = string.Empty;
+                                        if (!reader.IsDBNull(1))
+                                        {
+                                            jobType = reader.GetString(1);
+                                        }
                                         PortConfig portConfig = new PortConfig
                                         {
                                             PortID = portID,
@@ -524,17 +527,15 @@ namespace DistributorWave.Model
                             //OperatorCode, OperatorName, CountryCode, CountryName, Config, Band
                             if (reader.HasRows)
                             {                                
-                                // These values are declared outside the loop, so a NULL column
-                                // takes the previous row's value instead of an empty string.
-                                string operatorCode = string.Empty;
-                                string operatorName = string.Empty;
-                                string countryCode = string.Empty;
-                                string countryName = string.Empty;
-                                string operatorType = string.Empty;
-                                string band = string.Empty;
-
                                 while (reader.Read())
                                 {
+                                    string operatorCode = string.Empty;
+                                    string operatorName = string.Empty;
+                                    string countryCode = string.Empty;
+                                    string countryName = string.Empty;
+                                    string operatorType = string.Empty;
+                                    string band = string.Empty;
+
                                     if (!reader.IsDBNull(0))
                                     {
                                         operatorCode = reader.GetString(0);
@@ -598,14 +599,12 @@ namespace DistributorWave.Model
                         {
                             if (reader.HasRows)
                             {
-                                // As in the operator list, a NULL column repeats the value from
-                                // the previous row.
-                                int jobID = 0;
-                                string jobName = string.Empty;
-                                string partNumber = string.Empty;
-                               
                                 while (reader.Read())
                                 {
+                                    int jobID = 0;
+                                    string jobName = string.Empty;
+                                    string partNumber = string.Empty;
+
                                     if (!reader.IsDBNull(0))
                                     {
                                         jobID = reader.GetInt32(0);
@@ -659,20 +658,17 @@ namespace DistributorWave.Model
                         {
                             if (reader.HasRows)
                             {
-                                // Values carry over between rows when a column is NULL, and this
-                                // includes lastCreated.
-                                string countryCode = string.Empty;
-                                string countryName = string.Empty;
-                                string operatorCode = string.Empty;
-                                string operatorName = string.Empty;
-                                string deviceConfig = string.Empty;
-                                string band = string.Empty;
-                                int visibility = 0;
-                                DateTime? lastCreated = null;
-
-
                                 while (reader.Read())
                                 {
+                                    string countryCode = string.Empty;
+                                    string countryName = string.Empty;
+                                    string operatorCode = string.Empty;
+                                    string operatorName = string.Empty;
+                                    string deviceConfig = string.Empty;
+                                    string band = string.Empty;
+                                    int visibility = 0;
+                                    DateTime? lastCreated = null;
+
                                     if (!reader.IsDBNull(0))
                                     {
                                         countryCode = reader.GetString(0);
