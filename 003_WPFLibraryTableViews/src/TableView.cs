@@ -298,7 +298,7 @@ namespace WPFLibrary.TableViews
 
         public static readonly DependencyProperty CollectionDataChangeProperty =
             DependencyProperty.Register(nameof(CollectionDataChange), typeof(bool), typeof(TableView)
-                , new PropertyMetadata(false, CollectionDataChangeChanged));
+                , new PropertyMetadata(false, CollectionDataChangeChanged, CollectionDataChangeCoerceCallback));
 
         public static readonly DependencyProperty RowMarginProperty =
             DependencyProperty.Register(nameof(RowMargin), typeof(Thickness), typeof(TableView)
@@ -659,10 +659,12 @@ namespace WPFLibrary.TableViews
                     if (row is TableGroupRow)
                     {
                         var groupRow = row as TableGroupRow;
-                        // Each group is toggled, not set to isExpanded, so groups whose state
-                        // differs from the others end up flipped the other way; the parameter is
-                        // not read.
-                        ShowOrHideChildrenOf(groupRow);
+                        // ShowOrHideChildrenOf toggles, so only groups not yet in the asked state
+                        // are passed to it; every group then ends at isExpanded.
+                        if (groupRow.IsExpanded != isExpanded)
+                        {
+                            ShowOrHideChildrenOf(groupRow);
+                        }
                     }
                 }
             }
@@ -672,8 +674,9 @@ namespace WPFLibrary.TableViews
         {
             switch (e.Action)
             {
-                // Replace, Move and Reset change nothing in the rows, so after them _rows no
-                // longer mirrors ItemsSource until UpdateView runs again.
+                // Each action is mirrored in _rows and the panel, so _rows keeps matching
+                // ItemsSource one row per item. Replace and Move remove the rows at the old index
+                // and build new ones at the new index.
                 case NotifyCollectionChangedAction.Add:
                     AddRowsOfItems(e);
                     break;
@@ -681,15 +684,16 @@ namespace WPFLibrary.TableViews
                     RemoveRowsOfItems(e);
                     break;
                 case NotifyCollectionChangedAction.Replace:
-                    break;
                 case NotifyCollectionChangedAction.Move:
+                    RemoveRowsOfItems(e);
+                    AddRowsOfItems(e);
                     break;
                 case NotifyCollectionChangedAction.Reset:
+                    RemoveAllRows();
                     break;
             }
 
-            // Runs for every action, so the empty message follows the row count even for actions
-            // that do not touch the rows.
+            // Runs for every action, so the empty message follows the row count.
             ShowOrHideEmptyDataDescription();
         }
 
@@ -740,6 +744,24 @@ namespace WPFLibrary.TableViews
                 _rows.Remove(row);
                 mainPanel.Children.Remove(row);
             }
+
+            UpdateScrollViewerLayout();
+        }
+
+        /// <summary>
+        /// Reset is raised when the collection is cleared; its rows are removed by reference, as in
+        /// RemoveRowsOfItems, so the empty data description stays in the panel.
+        /// </summary>
+        private void RemoveAllRows()
+        {
+            StackPanel mainPanel = Content as StackPanel;
+            if (mainPanel == null) { return; }
+
+            foreach (BaseTableRow row in _rows)
+            {
+                mainPanel.Children.Remove(row);
+            }
+            _rows.Clear();
 
             UpdateScrollViewerLayout();
         }
@@ -879,6 +901,14 @@ namespace WPFLibrary.TableViews
 
         private Grid CreateHeaderGroup()
         {
+            // The headers of the previous build are discarded with their grid, so they leave the
+            // list and stop receiving the sort reset.
+            foreach (TableHeaderElement header in _headerElements)
+            {
+                header.Click -= ClickSortHeader;
+            }
+            _headerElements.Clear();
+
             Grid headerGroup = new Grid();
             int columnIndex = 0;
             foreach (var column in ColumnDefinitions)
@@ -913,8 +943,6 @@ namespace WPFLibrary.TableViews
                         header.SetValue(Grid.ColumnProperty, columnIndex);
                         header.Click += ClickSortHeader;
                         headerGroup.Children.Add(header);
-                        // Header elements are added to this list on every build and never removed,
-                        // so the sort reset below also touches headers of earlier builds.
                         _headerElements.Add(header);
                     }
                     columnIndex++;

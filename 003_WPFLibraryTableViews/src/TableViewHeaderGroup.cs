@@ -41,6 +41,14 @@ namespace WPFLibrary.TableViews
         /// </summary>
         public void UpdateView()
         {
+            // The headers of the previous build are discarded with their grid, so they leave the
+            // list and stop receiving the sort reset.
+            foreach (TableHeaderElement header in _headerElements)
+            {
+                header.Click -= sortHeader_Click;
+            }
+            _headerElements.Clear();
+
             Grid rootGrid = new Grid();
             ColumnDefinition columnDefinition;
             TableHeaderElement tableColumnField;

@@ -362,11 +362,11 @@ namespace WPFLibrary.TableViews
         {
             if (_expandedContentControl != null)
             {
-                // Removing row 1 collapses its height. The control is also hidden, so it does not
-                // overflow into row 0.
+                // Removing row 1 collapses its height. The control, which the grid then places in
+                // row 0, is also collapsed, so it takes no space there.
                 this.ShrinkGridContainer();
 
-                _expandedContentControl.Visibility = System.Windows.Visibility.Hidden;
+                _expandedContentControl.Visibility = System.Windows.Visibility.Collapsed;
             }
         }
 
