@@ -156,6 +156,21 @@ namespace AldaNia.Tests
         }
 
         [Fact]
+        public void DisplayModel_ChangeNCUSSkuConfig_LatestOfTheSameHardwareSkippingShortConfigs()
+        {
+            var model = new DisplayModel();
+            var image = new ImageDisplayModel { DisplayName = "Configuration", HardwareVersion = "CFG-0001US01-02-05" };
+            model.AddImageDisplayModel(image);
+
+            model.ChangeNCUSSkuConfig(new List<DeviceSettingModel>
+            {
+                Config("short"), Config("CFG-0001US01-02-09"), Config("CFG-0001US01-03-11"), Config("CFG-0001US01-02-07"), Config("CFG-0001CA01-02-12")
+            });
+
+            Assert.Equal("CFG-0001US01-02-09", image.TargetVersion);
+        }
+
+        [Fact]
         public void DisplayModel_FindLatestAgain_FromFirstCodeMatchByMajorThenMinor()
         {
             var configs = new List<DeviceSettingModel>

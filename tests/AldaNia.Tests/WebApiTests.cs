@@ -2,8 +2,10 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Net.Http.Json;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using AldaNia.Model;
 using AldaNia.SeriLog;
@@ -30,34 +32,36 @@ namespace AldaNia.Tests
         readonly string _folder = Path.Combine(Path.GetTempPath(), "WebApiTests-" + Guid.NewGuid().ToString("N"));
 
         [Fact]
-        public async Task GetSoftwareImagesFromDatabase_ApprovedImagesConfigLast_ThenAPortImagePerPortUntilAPortWithoutId()
+        public async Task GetSoftwareImagesFromDatabase_ApprovedImagesConfigLast_ThenAPortImagePerPortWithAnId()
         {
             ulong unit = NewUnitId();
             string sku = NewSku('1');
             int jobId = NewJob(sku, sku + "-A");
             AddImages(jobId, null, (IMAGETYPES.MainSoftwareImage, "Main\\1"), (IMAGETYPES.JobTypeConfig, "Cfg\\7"), (IMAGETYPES.FPGAHardwareImage, "Fpga\\3"));
             Sql("INSERT INTO job_port_configs (job_id, port_id, job_type) VALUES (@p0, 2, 'JobA'), (@p0, 3, 'JobB'), (@p0, 4, 'JobC')", jobId);
-            // Port 3 (NuSlave2) has no unit, so port 4 is not listed either.
+            // Port 3 (NuSlave2) has no unit and is skipped; port 4 after it is still listed.
             SetUnits(Unit("PS1", "NuMaster", "", ""), Unit("PS1", "NuSlave1", "", ""), Unit("PS1", "NuSlave3", "", ""));
             var cache = new SoftwareImageCacheService(_logger, new SerialEnginePortService(_logger), unit);
 
             SoftwareImagesWithAprrovedJobID result = await cache.GetSoftwareImagesFromDatabase(sku);
 
             ulong slave1 = Id("PS1", "NuSlave1");
+            ulong slave3 = Id("PS1", "NuSlave3");
             Assert.Equal(jobId, result.ApprovedJobID);
             Assert.Equal(new[]
             {
                 $"MainSoftwareImage 0 Main/1: WuExecutable.sec 0 {unit:X} {unit:X}, CuExecutable.sec 0 {unit:X} {unit:X}",
                 $"FPGAHardwareImage 0 Fpga/3: NU_FpgaImg.bin 0 {unit:X} {unit:X}, CU_FpgaImg.bin 0 {unit:X} {unit:X}",
                 $"JobTypeConfig 1 Cfg/7: NuSCfg.bin 1 {unit:X} {unit:X}, NuUCfg.bin 1 {unit:X} {unit:X}",
-                $"PortConfig 2 JobA PortConfig2: NuSCfg.bin 2 {slave1:X} {unit:X} NuSlave1 JobA, NuUCfg.bin 2 {slave1:X} {unit:X} NuSlave1 JobA"
+                $"PortConfig 2 JobA PortConfig2: NuSCfg.bin 2 {slave1:X} {unit:X} NuSlave1 JobA, NuUCfg.bin 2 {slave1:X} {unit:X} NuSlave1 JobA",
+                $"PortConfig 4 JobC PortConfig4: NuSCfg.bin 4 {slave3:X} {unit:X} NuSlave3 JobC, NuUCfg.bin 4 {slave3:X} {unit:X} NuSlave3 JobC"
             }, result.SoftwareImages.Select(t => $"{t.ImageType} {t.PortID} {t.FileVersion}{(t.ImageType == IMAGETYPES.PortConfig ? " " + t.DisplayName : "")}: "
                 + string.Join(", ", t.Files.Select(f => $"{f.FileName} {f.PortID} {f.UniqueID:X} {f.MasterUniqueID:X}{(f.PortLogicalName == null ? "" : $" {f.PortLogicalName} {f.FileVersion}")}"))));
             Assert.All(result.SoftwareImages.SelectMany(t => t.Files), f => Assert.Equal(sku + "-A", f.PartNumberWithRevision));
         }
 
         [Fact]
-        public void DownloadBlobImage_ToMemoryAndToFile_AMissingBlobThrowsInMemoryAndLeavesNoFile()
+        public void DownloadBlobImage_ToMemoryAndToFile_AMissingBlobThrowsAndLeavesNoFile()
         {
             string version = "Main/" + Guid.NewGuid().ToString("N");
             byte[] blob = Enumerable.Range(0, 3000).Select(i => (byte)(i * 7)).ToArray();
@@ -78,7 +82,7 @@ namespace AldaNia.Tests
             Assert.Equal(blob, File.ReadAllBytes(_folder + "\\" + DordefenImageFiles.WUEXECUTABLE));
             File.Delete(_folder + "\\" + DordefenImageFiles.WUEXECUTABLE);
             Assert.Throws<Exception>(() => service.DownloadImageToMemory(Image(version + "-missing")));
-            service.DownloadImageToFile(missing, _folder);
+            Assert.Throws<Exception>(() => service.DownloadImageToFile(missing, _folder));
             Assert.Equal((null, 0u), (missing.BinaryImage, missing.FileSize));
             Assert.False(File.Exists(_folder + "\\" + DordefenImageFiles.WUEXECUTABLE));
         }
@@ -118,6 +122,40 @@ namespace AldaNia.Tests
                 Assert.Equal(bytes, File.ReadAllBytes(_folder + i + "\\" + c.File));
                 File.Delete(_folder + i + "\\" + c.File);
             }
+        }
+
+        [Fact]
+        public void GetConfig_ReplyWithoutLengthHeader_ReadsTheWholeBody()
+        {
+            byte[] config = Enumerable.Range(0, 5000).Select(i => (byte)(i * 3)).ToArray();
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            string url = $"http://127.0.0.1:{((IPEndPoint)free.LocalEndpoint).Port}/";
+            free.Stop();
+            using var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            // A chunked reply to every request: the body comes without a Content-Length header.
+            Task.Run(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var response = listener.GetContext().Response;
+                        response.SendChunked = true;
+                        response.OutputStream.Write(config);
+                        response.Close();
+                    }
+                }
+                catch (Exception) when (!listener.IsListening)
+                {
+                    // The listener was closed at the end of the test.
+                }
+            });
+
+            Assert.Equal(config, SoftwareImagesDownloadService.GetConfig(url + "config", _logger));
+            Assert.Empty(_logger.Errors);
         }
 
         [Fact]

@@ -34,6 +34,10 @@ namespace AldaNia.Model
         /// </summary>
         public void Execute()
         {
+            // Cleared first, so an adapter that was unplugged or lost its address since the last
+            // call leaves no stale address behind.
+            IPStart = string.Empty;
+            IPEnd = string.Empty;
             foreach (NetworkInterface n in NetworkInterface.GetAllNetworkInterfaces())
             {
                 _logger.LogInfo($"{n.Description}, {n.Name}, {n.OperationalStatus}");
@@ -50,7 +54,7 @@ namespace AldaNia.Model
                 }
             }
 
-            // IPEnd and SubNetMask stay unchanged when no address is found.
+            // SubNetMask stays unchanged when no address is found.
             if (string.IsNullOrEmpty(IPStart))
             {
                 _logger.LogError("Could not find the IP Address, please connect to Quatra and Restart the applicaiton");
@@ -88,10 +92,12 @@ namespace AldaNia.Model
         /// </summary>
         public static void SetIP(string nicName, string currentIpAddresses, string newIpAddresses, string SubnetMask, string Gateway = null, string DnsSearchOrder = null)
         {
-            ManagementClass mc = new ManagementClass("Win32_NetworkAdapterConfiguration");
-            ManagementObjectCollection moc = mc.GetInstances();
+            using ManagementClass mc = new ManagementClass("Win32_NetworkAdapterConfiguration");
+            using ManagementObjectCollection moc = mc.GetInstances();
             foreach (ManagementObject mo in moc)
             {
+                // Each adapter object is released when its iteration ends.
+                using ManagementObject adapter = mo;
                 object IPEnabled = mo["IPEnabled"];
                 bool? IpEnabled = false;
                 if (IPEnabled != null)

@@ -1,5 +1,6 @@
 using DistributorWave.Model;
 using Prism.Mvvm;
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -135,7 +136,7 @@ namespace AldaNia.Model
                     if (!string.IsNullOrEmpty(img.HardwareVersion) && img.HardwareVersion.Length >= 18)
                     {
                         var hardwareFirst16 = img.HardwareVersion.Substring(0, 16);
-                        List<DeviceSettingModel> opConfigs = cachedCountryAndOperators.Where(d => d.Config.Substring(0,16) == hardwareFirst16).ToList();
+                        List<DeviceSettingModel> opConfigs = cachedCountryAndOperators.Where(d => d.Config.StartsWith(hardwareFirst16, StringComparison.Ordinal)).ToList();
                         if(opConfigs!=null && opConfigs.Count > 0)
                         {
                             // An empty result falls back to the hardware version, so the
@@ -199,8 +200,8 @@ namespace AldaNia.Model
             return returnString;
         }
         /// <summary>
-        /// Returns the highest-versioned config, starting from the first whose code matches the
-        /// hardware version. Returns empty when no code matches.
+        /// Returns the highest-versioned config among those whose code matches the hardware
+        /// version. Returns empty when no code matches.
         /// </summary>
         public static string FindLatestAgain(List<DeviceSettingModel> opConfigs, string hardwareVersion)
         {
@@ -221,12 +222,12 @@ namespace AldaNia.Model
                 {
                     if (max == null)
                     {
-                        // The code comparison ignores case. After the first match, later configs
-                        // are ranked by version numbers only.
+                        // The code comparison ignores case. Later configs with the same code are
+                        // ranked by version numbers.
                         if (firstCountryAndOp.ToUpper() == secondCountryAndOp.ToUpper())
                             max = op;
                     }
-                    else
+                    else if (firstCountryAndOp.ToUpper() == secondCountryAndOp.ToUpper())
                     {
                         int firstNumberMax = 0;
                         int secondNumberMax = 0;

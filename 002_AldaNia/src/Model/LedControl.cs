@@ -48,7 +48,8 @@ namespace AldaNia.Model
         }
         static void StatusChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            (d as LedControl).Status = (int)e.NewValue;
+            // SetCurrentValue keeps a binding on Status, where a local set would replace it.
+            (d as LedControl).SetCurrentValue(StatusProperty, e.NewValue);
             (d as LedControl).LoadLeds(d, null);
         }
         /// <summary>
@@ -67,9 +68,10 @@ namespace AldaNia.Model
             double size = this.Width;
             if (size.Equals(double.NaN) && parentFE != null)
             {
-                if (parentFE.ActualWidth != double.NaN)
+                // ActualWidth is 0 (never NaN) before the parent is laid out; the height is used then.
+                if (parentFE.ActualWidth > 0)
                     size = parentFE.ActualWidth;
-                else if (parentFE.ActualHeight != double.NaN)
+                else if (!double.IsNaN(parentFE.ActualHeight))
                     size = parentFE.ActualHeight;
 
             }

@@ -113,7 +113,7 @@ namespace AldaNia.Model
                         client.DefaultRequestHeaders.Add("Authorization", "Bearer " + accessToken);
                     }
 
-                    client.Timeout = TimeSpan.FromSeconds(Convert.ToDouble(100000));
+                    client.Timeout = TimeSpan.FromMilliseconds(Convert.ToDouble(100000));
                     var responseMessage = client.PostAsJsonAsync(apiMethod, request).Result;
                     logger.LogInfo(string.Format("WebApiHelper.PostRequestAndProcessReponse: {0}=client.PostAsJsonAsync({1}, {2})", responseMessage, apiMethod, request));
                     logger.LogInfo(string.Format("WebApiHelper.PostRequestAndProcessReponse: {0}=client.PostAsJsonAsync({1}, {2})", responseMessage.Content, apiMethod, request));
@@ -153,7 +153,7 @@ namespace AldaNia.Model
                         client.DefaultRequestHeaders.Add("Authorization", "Bearer " + accessToken);
                     }
 
-                    client.Timeout = TimeSpan.FromSeconds(Convert.ToDouble(100000));
+                    client.Timeout = TimeSpan.FromMilliseconds(Convert.ToDouble(100000));
                     var responseMessage = client.PostAsJsonAsync(apiMethod, request).Result;
                     logger.LogInfo(string.Format("WebApiHelper.PostRequestAndProcessReponse: {0}=client.PostAsJsonAsync({1}, {2})", responseMessage, apiMethod, request));
                     logger.LogInfo(string.Format("WebApiHelper.PostRequestAndProcessReponse: {0}=client.PostAsJsonAsync({1}, {2})", responseMessage.Content, apiMethod, request));

@@ -123,12 +123,11 @@ namespace AldaNia.Service
                     logger.LogError( msg );
                 }
 
-                // A zero id means the read failed or the port has none. This returns from the
-                // whole method, so this port and every later port in the list are skipped, while
-                // ports already added stay.
+                // A zero id means the read failed or the port has none. Only this port is skipped;
+                // later ports in the list are still added.
                 if( portUniqueId == 0 )
                 {
-                    return;
+                    continue;
                 }
 
                 SoftwareUpdateFileType portImageType = new SoftwareUpdateFileType

@@ -67,9 +67,9 @@ namespace AldaNia.Service
             {
                 DownloadConfigImageSyncToFile( image, folderToSaveTo );
             }
-            else
+            else if( !DownloadBlobImageToFileSync( image, folderToSaveTo ) )
             {
-                DownloadBlobImageToFileSync( image, folderToSaveTo );
+                throw new Exception( $"Image: {image.FileVersion} file: {image.FileName} download failure" );
             }
         }
 
@@ -206,8 +206,8 @@ namespace AldaNia.Service
 
             var fileDownloader = new ImageFileDownloader( sb.ToString(), saveToFileName, _logger );
             image.BinaryImage = fileDownloader.DownloadData( 2000 );
-            // Unlike the in-memory path, an empty array counts as downloaded here and null only
-            // returns false without throwing.
+            // Unlike the in-memory path, an empty array counts as downloaded here; null returns
+            // false, which DownloadImageToFile reports by throwing.
             if( image.BinaryImage != null )
             {
                 image.FileSize = ( uint ) image.BinaryImage.Length;
@@ -290,8 +290,8 @@ namespace AldaNia.Service
                     file.FileSize = ( uint ) file.BinaryImage.Length;
                 }
 
-                file.Downloaded = true;
                 WriteToBinaryFile( folderName, file.BinaryImage );
+                file.Downloaded = true;
                 _logger.LogInfo( $"DownloadUnsecureConfiguImage: {file.FileName}, {file.FileSize}, {file.FlashAddress}, {file.UniqueID}, {file.PartNumberWithRevision}" );
             }
             catch( Exception ex )
@@ -411,8 +411,8 @@ namespace AldaNia.Service
                     file.FileSize = ( uint ) file.BinaryImage.Length;
                 }
 
-                file.Downloaded = true;
                 WriteToBinaryFile( MakeAFullFolder( folderToSaveTo ) + file.FileName, file.BinaryImage );
+                file.Downloaded = true;
 
                 _logger.LogInfo( $"DownloadSecureConfiguImage: {file.FileName}, {file.FileSize}, {file.FlashAddress}, {file.UniqueID}, {file.PartNumberWithRevision}" );
             }
@@ -467,9 +467,8 @@ namespace AldaNia.Service
                     file.FileSize = ( uint ) file.BinaryImage.Length;
                 }
 
-                file.Downloaded = true;
-
                 WriteToBinaryFile( MakeAFullFolder( folderToSaveTo ) + file.FileName, file.BinaryImage );
+                file.Downloaded = true;
 
                 _logger.LogInfo( $"DownloadUnsecureConfiguImage: {file.FileName}, {file.FileSize}, {file.FlashAddress}, {file.UniqueID}, {file.PartNumberWithRevision}" );
             }
@@ -522,11 +521,12 @@ namespace AldaNia.Service
                     HttpWebResponse response = ( HttpWebResponse ) request.GetResponse();
                     logger.LogInfo( $"GetConfig Response Status={response.StatusCode}, Len={response.ContentLength}" );
                     Stream receiveStream = response.GetResponseStream();
-                    using( BinaryReader reader = new BinaryReader( receiveStream ) )
+                    // Reads the body to its end, so a reply without a length header (chunked) is
+                    // read whole as well.
+                    using( var memory = new MemoryStream() )
                     {
-                        // Reads exactly ContentLength bytes. A response with no length header
-                        // reports -1, and the read then throws, which counts as a failed attempt.
-                        binary = reader.ReadBytes( ( int ) response.ContentLength );
+                        receiveStream.CopyTo( memory );
+                        binary = memory.ToArray();
                     }
                     receiveStream.Close();
                     response.Close();

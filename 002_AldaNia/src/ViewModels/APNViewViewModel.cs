@@ -1,6 +1,7 @@
 namespace AldaNia.ViewModels
 {
     using System;
+    using System.Threading.Tasks;
     using System.Windows;
     using System.Windows.Input;
     using AldaNia.Model;
@@ -241,21 +242,25 @@ namespace AldaNia.ViewModels
         /// <summary>
         /// Searches for a CELFi.
         /// </summary>
-        private void ScanForConnecton()
+        private async void ScanForConnecton()
         {
             bool Connected;
             ulong uniqueId;
             Connected = _portService.ThorNuPortConnectionStatus(out uniqueId);
             int rescanCount = 0;
             // The first status check runs before the loop, so there are up to 31 checks with a one
-            // second sleep after each retry. That means roughly 30 seconds of waiting before the
-            // "No Device Found" message appears.
-            while (!Connected && (rescanCount < 30))
+            // second sleep before each retry. That means roughly 30 seconds of waiting before the
+            // "No Device Found" message appears; the retries run off the UI thread, so the window
+            // stays responsive meanwhile.
+            await Task.Run(() =>
             {
-                rescanCount++;
-                Connected = _portService.ThorNuPortConnectionStatus(out uniqueId);
-                System.Threading.Thread.Sleep(1000);
-            }
+                while (!Connected && (rescanCount < 30))
+                {
+                    rescanCount++;
+                    System.Threading.Thread.Sleep(1000);
+                    Connected = _portService.ThorNuPortConnectionStatus(out uniqueId);
+                }
+            });
 
             if (!Connected)
             {
@@ -459,7 +464,8 @@ namespace AldaNia.ViewModels
 
                     ulong value = TheConnectedPort.ReadUniqueID(3, false);
 
-                    UniqueID = $"{value:X16}";
+                    // A zero ID counts as no ID, as in the scan.
+                    UniqueID = value == 0UL ? string.Empty : $"{value:X16}";
 
                     ReadModemValues();
                 }

@@ -338,8 +338,6 @@ namespace AldaNia.ViewModels
                 SelectedItem = TestItemList[1];
                 TestingNTPServer();
                 SelectedItem = TestItemList[2];
-                // TestTimeAPI has no try/catch of its own. A connection error there ends the run
-                // here, and the web socket, IoT Hub and BLOB checks do not run.
                 TestTimeAPI();
                 SelectedItem = TestItemList[3];
                 TestWebSocket();
@@ -579,7 +577,7 @@ namespace AldaNia.ViewModels
                     // The wait ends early if _cancellationTokenSource is cancelled.
                     _cancellationTokenSource.Token.WaitHandle.WaitOne(postAssocSystemValidationWaitInMs);
                     HandshakeWithWSS(out firstMessage, out secondMessage);
-                    if (!firstMessage.Contains(",R,") && !secondMessage.Equals("C2D"))
+                    if (firstMessage.Contains(",R,") && secondMessage.Equals("C2D"))
                     {
                         _logger.LogInfo("After sending AssocSystem, received message from WSS that device is assciated with server side.");
                     }
@@ -1121,28 +1119,39 @@ namespace AldaNia.ViewModels
         /// <summary>
         /// The request is sent to the configured base URL plus the configured method path. A
         /// non-success HTTP status marks the check failed and also shows a message box. A thrown
-        /// exception propagates to Test.
+        /// exception, such as an unreachable host, marks the check failed as well, and the run
+        /// goes on with the next check.
         /// </summary>
         private void TestTimeAPI()
         {
             AddNewMessage("Start Time API (TCP port 80 (http)) test");
-            HttpClient client = new HttpClient();
-            client.BaseAddress = new Uri(AppConfig.ReadTimeAPIBaseURL());
-            client.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
-            _logger.LogInfo(string.Format("Base URL: {0}", client.BaseAddress));
-            // .Result blocks this worker thread until the response arrives.
-            HttpResponseMessage response = client.GetAsync(AppConfig.ReadTimeAPIMethod()).Result;
-            if (response.IsSuccessStatusCode)
+            var message = $"Unable to open a connection to the Dordefen Time server. Please make sure outgoing TCP traffic is permitted on port 80 to time.service.example. More information is avilable on the “Cloud Connection overview” help page (in the right column).";
+            try
             {
-                TimeAPIStatus = 1;
+                using HttpClient client = new HttpClient();
+                client.BaseAddress = new Uri(AppConfig.ReadTimeAPIBaseURL());
+                client.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
+                _logger.LogInfo(string.Format("Base URL: {0}", client.BaseAddress));
+                // .Result blocks this worker thread until the response arrives.
+                using HttpResponseMessage response = client.GetAsync(AppConfig.ReadTimeAPIMethod()).Result;
+                if (response.IsSuccessStatusCode)
+                {
+                    TimeAPIStatus = 1;
+                }
+                else
+                {
+                    TimeAPIStatus = 2;
+                    AddNewMessage(message);
+
+                    MessageBox.Show("Error Code" +response.StatusCode.ToString() + " : Message - " + response.ReasonPhrase);
+                }
             }
-            else
+            catch (Exception ex)
             {
                 TimeAPIStatus = 2;
-                var message = $"Unable to open a connection to the Dordefen Time server. Please make sure outgoing TCP traffic is permitted on port 80 to time.service.example. More information is avilable on the “Cloud Connection overview” help page (in the right column).";
                 AddNewMessage(message);
-
-                MessageBox.Show("Error Code" +response.StatusCode.ToString() + " : Message - " + response.ReasonPhrase);
+                AddNewMessage(ex.Message);
+                _logger.LogError(ex.ToString());
             }
             AddNewMessage("Finish Time API (TCP port 80 (http)) test");
         }
