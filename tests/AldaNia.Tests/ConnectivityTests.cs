@@ -1,7 +1,15 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
+using System.Net.WebSockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using AldaNia.ConnectivityModel;
 using AldaNia.Model;
 using AldaNia.SeriLog;
@@ -84,6 +92,46 @@ namespace AldaNia.Tests
             File.Delete(fileName);
             Assert.Null(new ImageFileDownloader(AppConfig.ReadBlobTestUrl().Replace("blobtest.sec", "missing.sec"), fileName, _logger).DownloadData(1000));
             Assert.False(File.Exists(fileName));
+        }
+
+        [Fact]
+        public void WebSocketClient_SendsUtf8Text_ReceivesIt_AndRunsReceiveCallbacks()
+        {
+            var portFinder = new TcpListener(IPAddress.Loopback, 0);
+            portFinder.Start();
+            int port = ((IPEndPoint)portFinder.LocalEndpoint).Port;
+            portFinder.Stop();
+            using (var listener = new HttpListener())
+            using (var cancel = new CancellationTokenSource())
+            {
+                listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+                listener.Start();
+                var accepted = Task.Run(async () => (await (await listener.GetContextAsync()).AcceptWebSocketAsync(null)).WebSocket);
+                // As HandshakeWithWSS creates it. The relay it names is a public wss host, so the
+                // client is handed a socket open on the loopback peer in its place.
+                var client = new ValbeliaWebSocketClient("relay", "0000111229000006", cancel.Token, 0, 100, 4096);
+                var socket = new ClientWebSocket();
+                socket.ConnectAsync(new Uri($"ws://127.0.0.1:{port}/"), cancel.Token).Wait();
+                typeof(ValbeliaWebSocketClient).GetField("clientWebSocket", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(client, socket);
+                typeof(ValbeliaWebSocketClient).GetField("isConnected", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(client, true);
+                var peer = accepted.Result;
+
+                const string text = "Grüße ✓ 0000111229000006,hub,R,key";
+                client.Send(text);
+                var buffer = new byte[4096];
+                var result = peer.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None).Result;
+                Assert.Equal(WebSocketMessageType.Text, result.MessageType);
+                Assert.Equal(Encoding.UTF8.GetBytes(text), buffer.Take(result.Count));
+                peer.SendAsync(new ArraySegment<byte>(buffer, 0, result.Count), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
+                Assert.Equal(text, client.Receive());
+
+                var received = new BlockingCollection<string>();
+                client.AddReceiveCallback(received.Add);
+                peer.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes("C2D")), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
+                Assert.True(received.TryTake(out string message, 5000));
+                Assert.Equal("C2D", message);
+                cancel.Cancel();
+            }
         }
     }
 }

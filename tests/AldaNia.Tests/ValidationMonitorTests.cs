@@ -161,6 +161,59 @@ namespace AldaNia.Tests
         }
 
         [Fact]
+        public void DataWithoutCollections_IsMailed_AFailingSendIsLogged_AndMonitorGoesOn()
+        {
+            StartMonitor($"SWUpdateContent,Fail,SendEmail,{To("bare")},1,false", $"IoTSend,UnexpectedException,SendEmail,{To("send")},1,false");
+            try
+            {
+                ValidationMonitor.Monitor.Report(new ValidationData("Tests.Provider", ValidationType.SWUpdateContent, ValidationResult.Fail, null, null, null, null, "no data"));
+                // A device without an id cannot connect; the send failure is reported with its message,
+                // whose body stream does not serialize, so the e-mail for it fails.
+                Assert.ThrowsAny<Exception>(() => new IoTClientImpersonator(_logger, $"hub-{_id}.azure-devices.test", "", "key").Send("id", new byte[] { 1 }));
+                Drain(1);
+                Assert.Contains("Provider Message: no data", (string)Assert.Single(Received(To("bare")))["content"][0]["value"]);
+                Assert.Contains(_logger.Lines, l => l.StartsWith("Error EX MonitorThread: Sending e-mail for validation data with Id"));
+            }
+            finally
+            {
+                ValidationMonitor.Monitor.StopMonitor();
+            }
+        }
+
+        [Fact]
+        public void ConstraintsAddedAndRemovedWhileDataIsHandled_MonitorGoesOn()
+        {
+            StartMonitor();
+            var monitor = ValidationMonitor.Monitor;
+            var others = Enumerable.Range(0, 100).Select(i => new ValidationConstraint { ValidationType = ValidationType.SqlOpenConnection, ValidationResult = ValidationResult.Fail, Action = ValidationMonitorAction.DoNothing }).ToList();
+            bool done = false;
+            var changer = new Thread(() =>
+            {
+                while (!Volatile.Read(ref done))
+                {
+                    others.ForEach(monitor.AddConstraint);
+                    others.ForEach(monitor.RemoveConstraint);
+                }
+            });
+            changer.Start();
+            try
+            {
+                // Queued at once, so each is handled while the constraints change.
+                for (int i = 0; i < 200; i++)
+                {
+                    monitor.Report(new ValidationData("Tests.Provider", ValidationType.SqlOpenConnection, ValidationResult.Pass, null, null, null, null, "passed"));
+                }
+                Drain(1);
+            }
+            finally
+            {
+                Volatile.Write(ref done, true);
+                changer.Join();
+                ValidationMonitor.Monitor.StopMonitor();
+            }
+        }
+
+        [Fact]
         public void Log_WritesPrefixAndCaller_InfoSwitchesOffAndOn_EndTimesFromStart()
         {
             var log = new DWLoggerLog(_logger);

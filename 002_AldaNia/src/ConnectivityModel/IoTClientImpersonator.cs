@@ -98,8 +98,14 @@ namespace AldaNia.ConnectivityModel
                 lock (deviceLock)
                 {
                     Connect();
-                    DeviceClient.SendEventAsync(message).ConfigureAwait(false).GetAwaiter().GetResult();
-                    Disconnect();
+                    try
+                    {
+                        DeviceClient.SendEventAsync(message).ConfigureAwait(false).GetAwaiter().GetResult();
+                    }
+                    finally
+                    {
+                        Disconnect();
+                    }
                 }
             }
             catch (Exception ex)
@@ -168,18 +174,23 @@ namespace AldaNia.ConnectivityModel
                 lock (deviceLock)
                 {
                     Connect();
-                    // The timeout comes from configuration in milliseconds. For example, 5000
-                    // waits up to five seconds.
-                    message = DeviceClient.ReceiveAsync(new TimeSpan(0, 0, 0, 0, AppConfig.ReadDeviceReceiveTimeoutInMS())).ConfigureAwait(false).GetAwaiter().GetResult();
-
-                    if (null != message)
+                    try
                     {
-                        // Completing the message removes it from the device queue, so the hub does
-                        // not deliver it again on a later receive.
-                        DeviceClient.CompleteAsync(message).ConfigureAwait(false).GetAwaiter().GetResult();
-                    }
+                        // The timeout comes from configuration in milliseconds. For example, 5000
+                        // waits up to five seconds.
+                        message = DeviceClient.ReceiveAsync(new TimeSpan(0, 0, 0, 0, AppConfig.ReadDeviceReceiveTimeoutInMS())).ConfigureAwait(false).GetAwaiter().GetResult();
 
-                    Disconnect();
+                        if (null != message)
+                        {
+                            // Completing the message removes it from the device queue, so the hub
+                            // does not deliver it again on a later receive.
+                            DeviceClient.CompleteAsync(message).ConfigureAwait(false).GetAwaiter().GetResult();
+                        }
+                    }
+                    finally
+                    {
+                        Disconnect();
+                    }
                 }
             }
             catch (Exception ex)

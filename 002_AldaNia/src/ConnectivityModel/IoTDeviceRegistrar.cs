@@ -98,14 +98,15 @@ namespace AldaNia.ConnectivityModel
             return present;
         }
         /// <summary>
-        /// Lookup exceptions are logged and reported here but not rethrown.
+        /// Lookup failures, and a device id the hub has not registered, are logged, reported and
+        /// rethrown.
         /// </summary>
         public IotDeviceInfo GetDeviceInfo(string deviceId)
         {
             Microsoft.Azure.Devices.Device device = null;
             try
             {
-                device = registryManager.GetDeviceAsync(deviceId).Result;
+                device = registryManager.GetDeviceAsync(deviceId).Result ?? throw new ValbeliaException($"Device {deviceId} is not registered with IoTHub {iotHubUri}");
             }
             catch (Exception ex)
             {
@@ -114,6 +115,8 @@ namespace AldaNia.ConnectivityModel
                 {
                     ValidationMonitor.Monitor.Report(new ValidationData($"{nameof(IoTDeviceRegistrar)}.{nameof(GetDeviceInfo)}", ValidationType.IoTGetDeviceKey, ValidationResult.UnexpectedException, new[] { "iotHubUri", "deviceId" }, new object[] { iotHubUri, deviceId }, new[] { "Exception" }, new object[] { ex }, ex.Message));
                 }
+
+                throw;
             }
             return new IotDeviceInfo(deviceId, iotHubUri, device.Authentication.SymmetricKey.PrimaryKey, device.Authentication.SymmetricKey.SecondaryKey);
         }

@@ -36,7 +36,7 @@ namespace AldaNia.ConnectivityModel
 
             ServerUri = "wss://" + serverName + ".azurewebsites.net/WSChat/WSHandler.ashx?name=" + ClientName;
 
-            ServerUri += " &sn=111229000006";
+            ServerUri += "&sn=111229000006";
 
             this.clientWebSocket = null;
             isConnected = false;
@@ -57,7 +57,7 @@ namespace AldaNia.ConnectivityModel
             this.onWebSocketMessageCallback += onWebSocketMessageCallback;
             if (onWebSocketMessageCallback.GetInvocationList().Length != 0)
             {
-                if (null != receiveThread)
+                if (null == receiveThread)
                 {
                     //start the receive thread
                     receiveThread = new Thread(new ThreadStart(ReceiveThread));
@@ -66,8 +66,27 @@ namespace AldaNia.ConnectivityModel
             }
         }
 
+        /// <summary>
+        /// Hands each message received to the callbacks until the token is cancelled or a receive
+        /// fails; Receive reports the failure.
+        /// </summary>
         void ReceiveThread()
         {
+            try
+            {
+                while (!cancellationToken.IsCancellationRequested)
+                {
+                    var message = Receive();
+                    if (message.Length > 0)
+                    {
+                        onWebSocketMessageCallback?.Invoke(message);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                // The thread ends; the failure has been reported by Receive.
+            }
         }
 
         public void RemoveReceiveCallback(OnWebSocketMessage onWebSocketMessageCallback)
@@ -93,6 +112,8 @@ namespace AldaNia.ConnectivityModel
         {
             try
             {
+                // A socket left by a failed attempt is released before it is replaced.
+                clientWebSocket?.Dispose();
                 clientWebSocket = new ClientWebSocket();
 
                 clientWebSocket.Options.SetBuffer(maxMessageSize, maxMessageSize);
@@ -187,9 +208,8 @@ namespace AldaNia.ConnectivityModel
                 // The limit counts characters, not encoded bytes.
                 if (messageToSend.Length <= maxMessageSize)
                 {
-                    // UTF-32 uses 4 bytes per character, so a 100-character message becomes 400
-                    // bytes.
-                    var sendBuf = Encoding.UTF32.GetBytes(messageToSend);
+                    // A text frame carries UTF-8, as Receive decodes it.
+                    var sendBuf = Encoding.UTF8.GetBytes(messageToSend);
 
                     if (!isConnected)
                     {

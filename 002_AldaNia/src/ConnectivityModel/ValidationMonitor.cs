@@ -118,6 +118,9 @@ namespace AldaNia.ConnectivityModel
                     // The list is kept by reference, so constraints added through AddConstraint
                     // before this call are replaced.
                     this.validationConstraints = validationConstraints;
+                    // The sources of an earlier run are released before they are replaced.
+                    linkedTokenSource?.Dispose();
+                    internalCancellationTokenSource?.Dispose();
                     internalCancellationTokenSource = new CancellationTokenSource();
                     // The monitor thread ends when either the external token or StopMonitor
                     // cancels.
@@ -200,10 +203,17 @@ namespace AldaNia.ConnectivityModel
                 // OperationCanceledException, which is caught below and ends the thread.
                 foreach (var validationData in this.validationDataCollection.GetConsumingEnumerable(token))
                 {
-                    context.Log.Info($"Processing validation data with Id {validationData.Id} against {validationConstraints.Count} validation constraints");
+                    // A copy taken under the lock, so AddConstraint and RemoveConstraint may run
+                    // meanwhile.
+                    List<ValidationConstraint> constraints;
+                    lock (_monitorLock)
+                    {
+                        constraints = validationConstraints.ToList();
+                    }
+                    context.Log.Info($"Processing validation data with Id {validationData.Id} against {constraints.Count} validation constraints");
                     // Data items are handled one at a time and only constraints run in parallel,
                     // so a given constraint's count is touched by one thread at a time.
-                    Parallel.ForEach(validationConstraints, vc=>
+                    Parallel.ForEach(constraints, vc=>
                     {
                         // Same test as in GetAction, so GetAction's mismatch log is never reached
                         // from here. The log below is written once per non-matching constraint.
@@ -217,7 +227,14 @@ namespace AldaNia.ConnectivityModel
                                 case ValidationMonitorAction.RestartProcess:
                                     break;
                                 case ValidationMonitorAction.SendEmail:
-                                    this.SendEmail(vc, validationData);
+                                    try
+                                    {
+                                        this.SendEmail(vc, validationData);
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        context.Log.Exception(ex, $"Sending e-mail for validation data with Id {validationData.Id} failed");
+                                    }
                                     break;
                                 case ValidationMonitorAction.SendSMS:
                                     this.SendSMS(vc, validationData);
@@ -265,9 +282,8 @@ namespace AldaNia.ConnectivityModel
             string outputTable = string.Empty;
 
             int index = 0;
-            // Both collections must be non-null, because foreach over null throws and no email is
-            // sent.
-            foreach (var input in vd.InputCollection)
+            // A null collection gives no rows.
+            foreach (var input in vd.InputCollection ?? new object[0])
             {
                 try
                 {
@@ -282,7 +298,7 @@ namespace AldaNia.ConnectivityModel
             infoTable += "</table></p></p><h4>Debug Information (Output)<h4><table border=\"2\"> <tr> <th>Data Name</th> <th>Data</th></tr>";
 
             index = 0;
-            foreach (var output in vd.OutputCollection)
+            foreach (var output in vd.OutputCollection ?? new object[0])
             {
                 try
                 {
