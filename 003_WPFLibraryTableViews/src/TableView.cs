@@ -26,7 +26,7 @@ namespace WPFLibrary.TableViews
         private Panel _curTableRowsPanel;
         private TextBlock _emptyDataDescriptionText;
 
-        private bool firstFlag = true;
+        private bool _firstAutoScrollPending = true;
         private bool _autoScrollToItem = true;
         public bool AutoScrollToItem // 新增 AutoScrollToItem 屬性，默認為 true 預設表格控件會自動回到上次選取的位置
         {
@@ -387,7 +387,7 @@ namespace WPFLibrary.TableViews
             }
         }
 
-        private void OnPrePrender()
+        private void OnPreRender()
         {
             if (PreRender != null)
             {
@@ -408,7 +408,7 @@ namespace WPFLibrary.TableViews
         {
             ConstructProc();
 
-            OnPrePrender();
+            OnPreRender();
 
             // 表頭與表格內容 UI 元素容器
             Panel tableHeaderPanel = null, tableRowsPanel = null;
@@ -837,8 +837,8 @@ namespace WPFLibrary.TableViews
             // mode is Normal; otherwise rendering waits until UpdateRowsInScrollViewerViewportArea
             // finds the row in view. Rows built before OnApplyTemplate are therefore always
             // rendered at once.
-            bool oodRenderModel = _contentScrollViewer == null || RenderMode == TableViewRenderMode.Normal;
-            TableRow row = new TableRow(this, rowData, oodRenderModel);
+            bool renderUIImmediately = _contentScrollViewer == null || RenderMode == TableViewRenderMode.Normal;
+            TableRow row = new TableRow(this, rowData, renderUIImmediately);
 
             if (RowMinHeight > 0)
             {
@@ -930,8 +930,8 @@ namespace WPFLibrary.TableViews
                     }
                     else if (column is TableCustomStyleColumnDefinition)
                     {
-                        TableCustomStyleColumnDefinition style = column as TableCustomStyleColumnDefinition;
-                        if (!style.IsContentColumn)
+                        TableCustomStyleColumnDefinition customStyleColumn = column as TableCustomStyleColumnDefinition;
+                        if (!customStyleColumn.IsContentColumn)
                         {
                             createHeader = false;
                         }
@@ -1274,24 +1274,24 @@ namespace WPFLibrary.TableViews
             if (_contentScrollViewer != null)
             {
                 _contentScrollViewer.ScrollChanged += ScrollViewerScrollChanged;
-                // LayoutUpdated fires after every layout pass; firstFlag lets the scroll to the
+                // LayoutUpdated fires after every layout pass; _firstAutoScrollPending lets the scroll to the
                 // selected item happen only once, after the first time the rows panel has
                 // children.
                 _contentScrollViewer.LayoutUpdated += (s, e) =>
                 {
-                    if (_autoScrollToItem && firstFlag && SelectedItem != null)
+                    if (_autoScrollToItem && _firstAutoScrollPending && SelectedItem != null)
                     {
                         ContentPresenter presenter = _contentScrollViewer.Content as ContentPresenter;
                         if (presenter != null)
                         {
                             // 建立 mainPanel 成功後，執行一次自動偏移至己選擇項目
                             StackPanel mainPanel = presenter.Content as StackPanel;
-                            // Until rows exist the scroll would find nothing, so firstFlag stays
+                            // Until rows exist the scroll would find nothing, so _firstAutoScrollPending stays
                             // true and the next layout pass tries again.
                             if (mainPanel != null && mainPanel.Children.Count > 0)
                             {
                                 ScrollToRow(SelectedItem);
-                                firstFlag = false;
+                                _firstAutoScrollPending = false;
                             }
                         }
                     }
