@@ -1,13 +1,9 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using WPFLibrary.TableViews;
 
 namespace WPFLibrary.TableViews
 {
-    using System.Windows;
-    using System.Windows.Controls;
-
     /// <summary>
     /// Header row that lays out one grid column per visible column definition and turns header
     /// clicks into sort requests.
@@ -51,7 +47,7 @@ namespace WPFLibrary.TableViews
 
             Grid rootGrid = new Grid();
             ColumnDefinition columnDefinition;
-            TableHeaderElement tableColumnField;
+            TableHeaderElement headerElement;
             int columnIndex = 0;
 
             // Columns that are not visible get no grid column and do not advance the index, so the
@@ -68,27 +64,27 @@ namespace WPFLibrary.TableViews
 
                     // Behavior columns, and custom style columns not marked as content columns,
                     // keep their width but get no clickable header.
-                    bool containsColumn = true;
+                    bool createHeader = true;
 
                     if (column is TableBehaviorColumnDefinition)
                     {
-                        containsColumn = false;
+                        createHeader = false;
                     }
                     else if (column is TableCustomStyleColumnDefinition)
                     {
                         if (!(column as TableCustomStyleColumnDefinition).IsContentColumn)
                         {
-                            containsColumn = false;
+                            createHeader = false;
                         }
                     }
 
-                    if (containsColumn)
+                    if (createHeader)
                     {
-                        tableColumnField = new TableHeaderElement(column, 14);
-                        tableColumnField.SetValue(Grid.ColumnProperty, columnIndex);
-                        tableColumnField.Click += sortHeader_Click;
-                        rootGrid.Children.Add(tableColumnField);
-                        _headerElements.Add(tableColumnField);
+                        headerElement = new TableHeaderElement(column, 14);
+                        headerElement.SetValue(Grid.ColumnProperty, columnIndex);
+                        headerElement.Click += sortHeader_Click;
+                        rootGrid.Children.Add(headerElement);
+                        _headerElements.Add(headerElement);
                     }
 
                     // The index advances for every visible column, so headers stay in their own
@@ -128,16 +124,16 @@ namespace WPFLibrary.TableViews
 
                 // All other headers are deselected. Their direction is reset to None only when the
                 // clicked header supports sorting.
-                foreach (TableHeaderElement e1 in _headerElements)
+                foreach (TableHeaderElement item in _headerElements)
                 {
-                    if (header != e1)
+                    if (header != item)
                     {
                         if (header.SupportToSort)
                         {
-                            e1.SortByDirection = TableViewSortByDirection.None;
+                            item.SortByDirection = TableViewSortByDirection.None;
                         }
 
-                        e1.IsSelected = false;
+                        item.IsSelected = false;
                     }
                 }
 
