@@ -861,8 +861,7 @@ namespace WPFLibrary.TableViews
 
         private TableGroupRow CreateTableGroupRow(ITableViewSectionDataItem rowData)
         {
-            var style = GetGroupRowStyle(rowData);
-            return new TableGroupRow(this, rowData, style);
+            return new TableGroupRow(this, rowData, GetGroupRowStyle(rowData));
         }
 
         private void RefreshGroupRowStyle()

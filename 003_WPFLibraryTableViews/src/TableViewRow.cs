@@ -265,8 +265,7 @@ namespace WPFLibrary.TableViews
                             ShowLoading();
 
                             _isLoadingExpandedContentData = true;
-                            var context = new TableRowAsyncLoadEventArgs(_rowData, new TableRowAsyncLoadCallback(DoAsyncLoadCompleted));
-                            AsyncLoadExpandedData(this, context);
+                            AsyncLoadExpandedData(this, new TableRowAsyncLoadEventArgs(_rowData, new TableRowAsyncLoadCallback(DoAsyncLoadCompleted)));
                         }
                     }
                     else
@@ -376,8 +375,7 @@ namespace WPFLibrary.TableViews
             // Adds the second row at most once, so repeated expands stay at two rows.
             if (rootGrid.RowDefinitions.Count == 1)
             {
-                RowDefinition rowDef = new RowDefinition();
-                rootGrid.RowDefinitions.Add(rowDef);
+                rootGrid.RowDefinitions.Add(new RowDefinition());
             }
 
             return rootGrid;
