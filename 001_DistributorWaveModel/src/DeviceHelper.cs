@@ -8,8 +8,7 @@ namespace DistributorWave.Model
         public static uint SwapEndian4(uint x)
         {
             // Reverse the byte order of a 32-bit value
-            x = (x << 24) | ((x << 8) & 0x00FF0000) | ((x >> 8) & 0x0000FF00) | (x >> 24); 
-            return x;
+            return (x << 24) | ((x << 8) & 0x00FF0000) | ((x >> 8) & 0x0000FF00) | (x >> 24);
         }
     }
 }

@@ -49,8 +49,7 @@ namespace DistributorWave.Model
                         {
                             // Sent as 16 upper-case hex digits with leading zeros, e.g. 0x1A
                             // becomes "000000000000001A".
-                            string sql_uniqueID = string.Format("{0:X16}", UniqueID);
-                            command.Parameters.AddWithValue("@UniqueID", sql_uniqueID);
+                            command.Parameters.AddWithValue("@UniqueID", string.Format("{0:X16}", UniqueID));
                         }
                         using (SqlDataReader reader = command.ExecuteReader())
                         {
