@@ -19,11 +19,9 @@ namespace DistributorWave.Model
 
         public async Task<BoardInfo> GetBoardInfoByUniqueIDAsync(string uniqueID)
         {
-            BoardInfo boardInfo = await Task.Factory.StartNew(() => {
+            return await Task.Factory.StartNew(() => {
                 return GetBoardInfoByUniqueID(uniqueID);
             });
-
-            return boardInfo;   
         }
 
         public BoardInfo GetBoardInfoByUniqueID(string uniqueID)
@@ -75,15 +73,13 @@ namespace DistributorWave.Model
                     }
                 }
 
-                BoardInfo boardInfo = new BoardInfo
+                return new BoardInfo
                 {
                     BoardID = boardID,
                     BoardSN = boardSN,
                     MacAddress = macAddress,
                     UniqueID = uniqueID
                 };
-
-                return boardInfo;
             }
             catch (Exception)
             {
@@ -93,11 +89,9 @@ namespace DistributorWave.Model
 
         public async Task<Skus> GetSkusAsync(ulong uniqueID)
         {
-            Skus skus = await Task.Factory.StartNew(() => {
+            return await Task.Factory.StartNew(() => {
                 return GetSkus(uniqueID);
             });
-
-            return skus;
         }
 
         public Skus GetSkus(ulong uniqueID)
@@ -157,13 +151,11 @@ namespace DistributorWave.Model
                     }
                 }
 
-                Skus skus = new Skus
+                return new Skus
                 {
                     BaseSku = baseSku,
                     CurrentSku = newSku
                 };
-
-                return skus;
             }
             catch (Exception)
             {
@@ -204,11 +196,9 @@ namespace DistributorWave.Model
 
         public async Task<int> InsertAcitivityAsync(string baseSku, string currentSku, string newSku, string originalOperatorCode, string originalOperator, string newOperatorCode, string newOperator, string uiqueID, string serialNumber)
         {
-            int activityId = await Task.Factory.StartNew(() => {
+            return await Task.Factory.StartNew(() => {
                 return InsertAcitivity(baseSku, currentSku, newSku, originalOperatorCode, originalOperator, newOperatorCode, newOperator, uiqueID, serialNumber);
             });
-
-            return activityId;  
         }
 
         public int InsertAcitivity(string baseSku, string currentSku, string newSku, string originalOperatorCode, string originalOperator, string newOperatorCode, string newOperator, string uiqueID, string serialNumber)
@@ -250,12 +240,10 @@ namespace DistributorWave.Model
 
         public async Task<int> UpdateActivityAsync(int activityId, bool success, List<ImageFile> images)
         {
-            int returnValue = await Task.Factory.StartNew(() => 
+            return await Task.Factory.StartNew(() =>
             {
                 return UpdateActivity(activityId, success, images);
             });
-
-            return returnValue;
         }
         
         public int UpdateActivity(int activityId, bool success, List<ImageFile> images)
@@ -319,11 +307,9 @@ namespace DistributorWave.Model
 
         public async Task<List<PortConfig>> GetPortConfigsAsync(int jobID)
         {
-            List<PortConfig> ports = await Task.Factory.StartNew(() => {
+            return await Task.Factory.StartNew(() => {
                 return GetPortConfigs(jobID);
             });
-
-            return ports;   
         }
 
         public List<PortConfig> GetPortConfigs(int jobID)
@@ -377,11 +363,9 @@ namespace DistributorWave.Model
 
         public async Task<Dictionary<IMAGETYPES, string>> GetImagesVersionBySkuAsync(string sku)
         {
-            Dictionary<IMAGETYPES, string> versions = await Task.Factory.StartNew(() => {
+            return await Task.Factory.StartNew(() => {
                 return GetImagesVersionBySku(sku);
             });
-
-            return versions;
         }
             
 
