@@ -340,12 +340,11 @@ namespace DistributorWave.Model
                                         {
                                             jobType = reader.GetString(1);
                                         }
-                                        PortConfig portConfig = new PortConfig
+                                        ports.Add(new PortConfig
                                         {
                                             PortID = portID,
                                             JobType = jobType
-                                        };
-                                        ports.Add(portConfig);
+                                        });
                                     }                                    
                                 }
                             }
@@ -550,8 +549,7 @@ namespace DistributorWave.Model
                                         band = reader.GetString(5);
                                     }
 
-                                    SkuOperator skuOperator = new SkuOperator(operatorType, operatorName, string.Empty, operatorCode);
-                                    list.Add(skuOperator);
+                                    list.Add(new SkuOperator(operatorType, operatorName, string.Empty, operatorCode));
                                 }
                             }
                         }
@@ -604,14 +602,12 @@ namespace DistributorWave.Model
                                         partNumber = reader.GetString(2);
                                     }
 
-                                    DordefenSKU sku = new DordefenSKU
+                                    list.Add(new DordefenSKU
                                     {
                                         JobID = jobID,
                                         JobName = jobName,
                                         PartNumber = partNumber
-                                    };
-
-                                    list.Add(sku);
+                                    });
                                 }
                             }
                         }
@@ -693,7 +689,7 @@ namespace DistributorWave.Model
                                         lastCreated = reader.GetDateTime(7);
                                     }
                                     
-                                    DeviceSettingModel settingModel = new DeviceSettingModel
+                                    list.Add(new DeviceSettingModel
                                     {
                                         CountryCode = countryCode,
                                         CountryName = countryName,
@@ -703,9 +699,7 @@ namespace DistributorWave.Model
                                         Band = band,
                                         Visibility = visibility,
                                         LastCreated = lastCreated
-                                    };
-
-                                    list.Add(settingModel);
+                                    });
                                 }
                             }
                         }
