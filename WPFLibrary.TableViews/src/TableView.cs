@@ -6,6 +6,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Markup;
 using System.Windows.Media;
 
 namespace WPFLibrary.TableViews
@@ -162,7 +163,7 @@ namespace WPFLibrary.TableViews
             set { SetValue(SortCommandProperty, value); }
         }
 
-        [TypeConverter(typeof(NewNameReferenceConverter))]
+        [TypeConverter(typeof(NameReferenceConverter))]
         public UIElement HeaderContainer
         {
             get { return GetValue(HeaderContainerProperty) as UIElement; }
