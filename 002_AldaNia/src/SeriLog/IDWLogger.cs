@@ -1,11 +1,3 @@
-using System.IO.Ports;
-using System.Net.NetworkInformation;
-using DistributorWave.Model;
-using AldaNia.Model;
-using static AldaNia.Model.WirelessUpArgs;
-using L = AldaNia.SeriLog.Logger;
-using Color = System.Windows.Media.Color;
-
 namespace AldaNia.SeriLog
 {
     /// <summary>

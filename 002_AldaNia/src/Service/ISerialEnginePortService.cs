@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using DistributorWave.Model;
 using AldaNia.Model;
-using static AldaNia.Model.WirelessUpArgs;
 
 namespace AldaNia.Service
 {
