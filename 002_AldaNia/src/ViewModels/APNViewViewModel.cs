@@ -197,9 +197,9 @@ namespace AldaNia.ViewModels
 
             StartScanConnectionCommand = new DelegateCommand(ScanForConnecton, CanScanForConnection);
 
-            UpdateAPNCommand = new DelegateCommand(UpdateANP, CanUpdateAPN);
+            UpdateAPNCommand = new DelegateCommand(UpdateAPN, CanUpdateAPN);
 
-            // The fields start empty rather than null, so UpdateANP can read .Length without a
+            // The fields start empty rather than null, so UpdateAPN can read .Length without a
             // null check.
             ModemAPN = string.Empty;
             ModemPassword = string.Empty;
@@ -353,7 +353,7 @@ namespace AldaNia.ViewModels
         /// <summary>
         /// Updates the Modem APN values.
         /// </summary>
-        private void UpdateANP()
+        private void UpdateAPN()
         {
             var wpfMessageBoxProps = new WpfMessageBoxProperties
             {
