@@ -51,7 +51,7 @@ namespace AldaNia.Service
         bool UploadBluetoothImageFromMemory(byte[] image, SerialEnginePort port, uint flashAddress);
         bool UploadPICImage(string picFileName, ThorProductType thorType);
         bool UploadPICImage(string picFileName, SerialEnginePort port);
-        bool UploadPICImageFromMemory(byte[] image, SerialEnginePort port, uint flasAddress);
+        bool UploadPICImageFromMemory(byte[] image, SerialEnginePort port, uint flashAddress);
         
         /// <summary>
         /// The image size is passed apart from the array and should not exceed image.Length.

@@ -678,9 +678,9 @@ namespace AldaNia.Service
             return UploadMemory(port, image, flashAddress);
         }
 
-        public bool UploadPICImageFromMemory(byte[] image, SerialEnginePort port, uint flasAddress)
+        public bool UploadPICImageFromMemory(byte[] image, SerialEnginePort port, uint flashAddress)
         {
-            return UploadMemory(port, image, flasAddress);
+            return UploadMemory(port, image, flashAddress);
         }
 
         /// <summary>
