@@ -119,8 +119,7 @@ namespace AldaNia.Service
                 }
                 catch( Exception ex )
                 {
-                    string msg = $"Read {portConfig.PortID}'s unique id failed: {ex}.";
-                    logger.LogError( msg );
+                    logger.LogError( $"Read {portConfig.PortID}'s unique id failed: {ex}." );
                 }
 
                 // A zero id means the read failed or the port has none. Only this port is skipped;

@@ -420,8 +420,7 @@ namespace AldaNia.ViewModels
         private void RMAHelp()
         {
             // A new non-modal help window opens on every call, so several can be open at once.
-            APNHelpWindow newWindow = new APNHelpWindow();
-            newWindow.Show();
+            new APNHelpWindow().Show();
         }
 
         /// <summary>
