@@ -73,7 +73,7 @@ namespace AldaNia.Model
                     string accessKey = string.Empty;
                     // Ger value through UI thread
                     LoginResult res = null;
-                    Application.Current.Dispatcher.Invoke((Action)(() => { res = ((MainWindow)Application.Current.MainWindow).LoginToken; }));
+                    Application.Current.Dispatcher.Invoke(() => { res = ((MainWindow)Application.Current.MainWindow).LoginToken; });
                     // If res is null, return string.Empty
                     if (res == null)
                         return accessKey;
@@ -101,8 +101,7 @@ namespace AldaNia.Model
             {
                 using (HttpClient client = new HttpClient())
                 {
-                    string baseUrl = AppConfig.ReadWebApiBaseUrl();
-                    client.BaseAddress = new Uri(baseUrl);
+                    client.BaseAddress = new Uri(AppConfig.ReadWebApiBaseUrl());
                     client.DefaultRequestHeaders.Accept.Clear();
                     client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                     client.DefaultRequestHeaders.Add("DistiGuid", GUIDForSecurity);
@@ -113,7 +112,7 @@ namespace AldaNia.Model
                         client.DefaultRequestHeaders.Add("Authorization", "Bearer " + accessToken);
                     }
 
-                    client.Timeout = TimeSpan.FromMilliseconds(Convert.ToDouble(100000));
+                    client.Timeout = TimeSpan.FromMilliseconds(100000);
                     var responseMessage = client.PostAsJsonAsync(apiMethod, request).Result;
                     logger.LogInfo(string.Format("WebApiHelper.PostRequestAndProcessReponse: {0}=client.PostAsJsonAsync({1}, {2})", responseMessage, apiMethod, request));
                     logger.LogInfo(string.Format("WebApiHelper.PostRequestAndProcessReponse: {0}=client.PostAsJsonAsync({1}, {2})", responseMessage.Content, apiMethod, request));
@@ -141,8 +140,7 @@ namespace AldaNia.Model
             {
                 using (HttpClient client = new HttpClient())
                 {
-                    string baseUrl = AppConfig.ReadWebApiBaseUrl();
-                    client.BaseAddress = new Uri(baseUrl);
+                    client.BaseAddress = new Uri(AppConfig.ReadWebApiBaseUrl());
                     client.DefaultRequestHeaders.Accept.Clear();
                     client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                     client.DefaultRequestHeaders.Add("DistiGuid", GUIDForSecurity);
@@ -153,7 +151,7 @@ namespace AldaNia.Model
                         client.DefaultRequestHeaders.Add("Authorization", "Bearer " + accessToken);
                     }
 
-                    client.Timeout = TimeSpan.FromMilliseconds(Convert.ToDouble(100000));
+                    client.Timeout = TimeSpan.FromMilliseconds(100000);
                     var responseMessage = client.PostAsJsonAsync(apiMethod, request).Result;
                     logger.LogInfo(string.Format("WebApiHelper.PostRequestAndProcessReponse: {0}=client.PostAsJsonAsync({1}, {2})", responseMessage, apiMethod, request));
                     logger.LogInfo(string.Format("WebApiHelper.PostRequestAndProcessReponse: {0}=client.PostAsJsonAsync({1}, {2})", responseMessage.Content, apiMethod, request));
