@@ -98,41 +98,41 @@ namespace AldaNia.Model
             {
                 // Each adapter object is released when its iteration ends.
                 using ManagementObject adapter = mo;
-                object IPEnabled = mo["IPEnabled"];
-                bool? IpEnabled = false;
-                if (IPEnabled != null)
-                    IpEnabled = IPEnabled as bool?;
+                object ipEnabledValue = mo["IPEnabled"];
+                bool? ipEnabled = false;
+                if (ipEnabledValue != null)
+                    ipEnabled = ipEnabledValue as bool?;
 
-                if (IpEnabled != null && IpEnabled.Value)
+                if (ipEnabled != null && ipEnabled.Value)
                 {
-                    string Caption = mo["Caption"] as string; // : "[00000019] Realtek USB GbE Family Controller #2"
-                    var IPAddress = mo["IPAddress"] as string[];
-                    int index = HaveIP(currentIpAddresses, IPAddress);
-                    if (Caption.Contains(nicName) && index != -1)
+                    string caption = mo["Caption"] as string; // : "[00000019] Realtek USB GbE Family Controller #2"
+                    var ipAddresses = mo["IPAddress"] as string[];
+                    int index = HaveIP(currentIpAddresses, ipAddresses);
+                    if (caption.Contains(nicName) && index != -1)
                     {
-                        ManagementBaseObject NewboIP2 = mo.GetMethodParameters("EnableStatic");
+                        ManagementBaseObject enableStaticParameters = mo.GetMethodParameters("EnableStatic");
                         // Only the matching entry is replaced, so the adapter's other addresses
                         // are kept.
-                        IPAddress[index] = newIpAddresses;
-                        NewboIP2["IPAddress"] = IPAddress;
-                        NewboIP2["SubnetMask"] = new[] { SubnetMask };
-                        mo.InvokeMethod("EnableStatic", NewboIP2, null);
+                        ipAddresses[index] = newIpAddresses;
+                        enableStaticParameters["IPAddress"] = ipAddresses;
+                        enableStaticParameters["SubnetMask"] = new[] { SubnetMask };
+                        mo.InvokeMethod("EnableStatic", enableStaticParameters, null);
 
                         if (Gateway != null)
                         {
-                            ManagementBaseObject NewboIP3 = mo.GetMethodParameters("SetGateways");
-                            NewboIP3["DefaultIPGateway"] = new[] { Gateway };
+                            ManagementBaseObject setGatewaysParameters = mo.GetMethodParameters("SetGateways");
+                            setGatewaysParameters["DefaultIPGateway"] = new[] { Gateway };
                             // A single gateway is set with metric 1.
-                            NewboIP3["GatewayCostMetric"] = new[] { 1 };
-                            mo.InvokeMethod("SetGateways", NewboIP3, null);
+                            setGatewaysParameters["GatewayCostMetric"] = new[] { 1 };
+                            mo.InvokeMethod("SetGateways", setGatewaysParameters, null);
                         }
 
                         if (DnsSearchOrder != null)
                         {
-                            ManagementBaseObject NewboIP4 = mo.GetMethodParameters("SetDNSServerSearchOrder");
+                            ManagementBaseObject setDnsServersParameters = mo.GetMethodParameters("SetDNSServerSearchOrder");
                             // DnsSearchOrder is a comma-separated list of server addresses.
-                            NewboIP4["DNSServerSearchOrder"] = DnsSearchOrder.Split(new char[] { ',' });
-                            mo.InvokeMethod("SetDNSServerSearchOrder", NewboIP4, null);
+                            setDnsServersParameters["DNSServerSearchOrder"] = DnsSearchOrder.Split(new char[] { ',' });
+                            mo.InvokeMethod("SetDNSServerSearchOrder", setDnsServersParameters, null);
                         }
                         // Stops after the first matching adapter.
                         break;
@@ -155,15 +155,15 @@ namespace AldaNia.Model
                 logger.LogInfo($"DHCPIpAddress.EthernetInf: {n.Description}, {n.Name}, {n.OperationalStatus}, {n.NetworkInterfaceType}");
                 if ((n.NetworkInterfaceType == NetworkInterfaceType.Ethernet && n.OperationalStatus == OperationalStatus.Up))
                 {
-                    foreach (UnicastIPAddressInformation ip1 in n.GetIPProperties().UnicastAddresses)
+                    foreach (UnicastIPAddressInformation unicastAddress in n.GetIPProperties().UnicastAddresses)
                     {
-                        if (ip1.Address.AddressFamily == AddressFamily.InterNetwork)
+                        if (unicastAddress.Address.AddressFamily == AddressFamily.InterNetwork)
                         {
-                            ip = ip1.Address.ToString();
+                            ip = unicastAddress.Address.ToString();
                             nic = n.Name;
                             // An address starting with 169 is treated as link-local. Such an
                             // address means no DHCP server has answered that adapter.
-                            if (ip1.Address.ToString().StartsWith("169"))
+                            if (unicastAddress.Address.ToString().StartsWith("169"))
                             {
                                 useLinkLocal = true;
                             }
