@@ -643,7 +643,7 @@ namespace AldaNia.Model
             }
             else
             {
-                tempver = (uint)version >> shiftRight;
+                tempver = version >> shiftRight;
                 tempver = tempver & mask;
             }
 

@@ -16,8 +16,7 @@ namespace AldaNia.Model
         {
             // OrderBy is stable, so images with equal UploadSequence keep their relative order.
             // Images gets a new list; it is not sorted in place.
-            var sortedList = Images.OrderBy(x => x.UploadSequence).ToList();
-            Images = sortedList;
+            Images = Images.OrderBy(x => x.UploadSequence).ToList();
         }
         public bool CompareImages()
         {

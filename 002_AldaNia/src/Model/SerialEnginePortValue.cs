@@ -77,18 +77,16 @@ namespace AldaNia.Model
                 // Value and Message.
                 XmlSerializer mySerializer = new XmlSerializer(myContainerObject.GetType());
 
-                StringReader read = new StringReader(ret);
-
-                return (SerialEngineReturn)mySerializer.Deserialize(read);
+                return (SerialEngineReturn)mySerializer.Deserialize(new StringReader(ret));
             }
             catch (System.Exception err)
             {
-                var ret1 = new SerialEngineReturn();
-                ret1.Status = false;
-                ret1.Message = string.Format("parsing error: {0}", err);
-                ret1.Value = 0;
+                var failure = new SerialEngineReturn();
+                failure.Status = false;
+                failure.Message = string.Format("parsing error: {0}", err);
+                failure.Value = 0;
 
-                return ret1;
+                return failure;
             }
         }
     }
