@@ -261,7 +261,7 @@ namespace AldaNia.Model
         /// </summary>
         public static string GetOpCountryAndVersions(string version, out int topVersion, out int minorVersion)
         {
-            string getOpCountry = string.Empty;
+            string opCountry = string.Empty;
             string majorVersion = string.Empty;
             string minorVer = string.Empty;
 
@@ -269,7 +269,7 @@ namespace AldaNia.Model
             // 0.
             if (version.Length > 12)
             {
-               getOpCountry = version.Substring(8, 4);
+               opCountry = version.Substring(8, 4);
             }
 
             if (version.Length > 15)
@@ -286,7 +286,7 @@ namespace AldaNia.Model
             int.TryParse(majorVersion, out topVersion);
             int.TryParse(minorVer, out minorVersion);
 
-            return getOpCountry;
+            return opCountry;
         }
     }
 }
