@@ -35,7 +35,7 @@ namespace AldaNia.ViewModels
         private int _sendToIOTHubStatus;
         private int _receiveFromIOTHubStatus;
         private int _blobTestStatus;
-        private ObservableCollection<ConnectivityModel.TestItem> _estItemList;
+        private ObservableCollection<ConnectivityModel.TestItem> _testItemList;
         private bool _testingStarted;
         private bool _thisViewActive;
         private ConnectivityModel.TestItem _selectedItem;
@@ -106,8 +106,8 @@ namespace AldaNia.ViewModels
 
         public ObservableCollection<ConnectivityModel.TestItem> TestItemList
         {
-            get => _estItemList;
-            set => SetProperty(ref _estItemList, value);
+            get => _testItemList;
+            set => SetProperty(ref _testItemList, value);
         }
 
         /// <summary>
