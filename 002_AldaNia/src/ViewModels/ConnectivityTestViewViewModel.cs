@@ -394,8 +394,7 @@ namespace AldaNia.ViewModels
                     {
                         BlobTestStatus = 2;
                         _logger.LogError("Storage BLOB test failed");
-                        var message = $"Unable to upload data to BLOB Storage server. Please make sure incoming and outgoing TCP traffic is permitted on port 443 to storage-qa.service.example. More information is avilable on the “Cloud Connection overview” help page (in the right column).";
-                        AddNewMessage(message); 
+                        AddNewMessage($"Unable to upload data to BLOB Storage server. Please make sure incoming and outgoing TCP traffic is permitted on port 443 to storage-qa.service.example. More information is avilable on the “Cloud Connection overview” help page (in the right column).");
                 }
              }
                 catch (Exception ex)
@@ -423,16 +422,14 @@ namespace AldaNia.ViewModels
                 else
                 {
                     DnsStatus = 2;
-                    var message = "DNS resolution issue. Please check your local DHCP and DNS configuration. Check the firewall configuration to confirm that port 67 is open for UDP traffic to the DHCP server, and that port 53 is open for TCP and UDP traffic to the specified DNS server. More information is avilable on the “Cloud Connection overview” help page (in the right column).";
-                    AddNewMessage(message);
+                    AddNewMessage("DNS resolution issue. Please check your local DHCP and DNS configuration. Check the firewall configuration to confirm that port 67 is open for UDP traffic to the DHCP server, and that port 53 is open for TCP and UDP traffic to the specified DNS server. More information is avilable on the “Cloud Connection overview” help page (in the right column).");
                 }
                 AddNewMessage("End DNS test");
             }
             catch (Exception ex)
             {
                 DnsStatus = 2;
-                var message = "DNS resolution issue. Please check your local DHCP and DNS configuration. Check the firewall configuration to confirm that port 67 is open for UDP traffic to the DHCP server, and that port 53 is open for TCP and UDP traffic to the specified DNS server. More information is avilable on the “Cloud Connection overview” help page (in the right column).";
-                AddNewMessage(message);
+                AddNewMessage("DNS resolution issue. Please check your local DHCP and DNS configuration. Check the firewall configuration to confirm that port 67 is open for UDP traffic to the DHCP server, and that port 53 is open for TCP and UDP traffic to the specified DNS server. More information is avilable on the “Cloud Connection overview” help page (in the right column).");
                 AddNewMessage(ex.Message);
                 _logger.LogError(ex.ToString());
             }
@@ -462,8 +459,7 @@ namespace AldaNia.ViewModels
             catch (Exception ex)
             {
                 NtpServerStatus = 2;
-                var message = "Unable to communicate with the CEL-FI NTP server. Please make sure outgoing UDP traffic is permitted on port 123 to ntp.service.example and that inbound UDP traffic from this address is permitted on ports 1023 and greater. More information is avilable on the “Cloud Connection overview” help page (in the right column).";
-                AddNewMessage(message);
+                AddNewMessage("Unable to communicate with the CEL-FI NTP server. Please make sure outgoing UDP traffic is permitted on port 123 to ntp.service.example and that inbound UDP traffic from this address is permitted on ports 1023 and greater. More information is avilable on the “Cloud Connection overview” help page (in the right column).");
                 AddNewMessage(ex.Message);
                 _logger.LogError(ex.ToString());
             }
@@ -484,8 +480,7 @@ namespace AldaNia.ViewModels
             catch (Exception ex)
             {
                 WebSocketStatus = 2;
-                var message = "Unable to open a connection with iot.service.example. Please review the firewall configuration to ensure that TCP traffic is permitted to this address on port 443. More information is avilable on the “Cloud Connection overview” help page (in the right column).";
-                AddNewMessage(message);
+                AddNewMessage("Unable to open a connection with iot.service.example. Please review the firewall configuration to ensure that TCP traffic is permitted to this address on port 443. More information is avilable on the “Cloud Connection overview” help page (in the right column).");
                 AddNewMessage(ex.Message);
             }
             AddNewMessage("End Web Socket test");
@@ -867,16 +862,14 @@ namespace AldaNia.ViewModels
                         else
                         {
                             ReceiveFromIOTHubStatus = 2;
-                            var message1 = $"Unable to send data to the IoT Hub. Please make sure incoming and outgoing TCP traffic is permitted on port 443 to iothub-qa.service.example. More information is avilable on the “Cloud Connection overview” help page (in the right column).";
-                            AddNewMessage(message1);
+                            AddNewMessage($"Unable to send data to the IoT Hub. Please make sure incoming and outgoing TCP traffic is permitted on port 443 to iothub-qa.service.example. More information is avilable on the “Cloud Connection overview” help page (in the right column).");
                         }
                     }
                     catch (Exception ex)
                     {
                         ReceiveFromIOTHubStatus = 2;
                         _logger.LogError(ex.ToString());
-                        var message1 = $"Unable to send data to the IoT Hub. Please make sure incoming and outgoing TCP traffic is permitted on port 443 to iothub-qa.service.example. More information is avilable on the “Cloud Connection overview” help page (in the right column).";
-                        AddNewMessage(message1);
+                        AddNewMessage($"Unable to send data to the IoT Hub. Please make sure incoming and outgoing TCP traffic is permitted on port 443 to iothub-qa.service.example. More information is avilable on the “Cloud Connection overview” help page (in the right column).");
                         AddNewMessage(ex.ToString());
                     }
 
@@ -886,8 +879,7 @@ namespace AldaNia.ViewModels
                     // A missing poke is reported as a send failure, and the receive status stays
                     // 0.
                     SendToIOTHubStatus = 2;
-                    var message1 = $"Unable to send data to the IoT Hub. Please make sure incoming and outgoing TCP traffic is permitted on port 443 to iothub-qa.service.example. More information is avilable on the “Cloud Connection overview” help page (in the right column).";
-                    AddNewMessage(message1);
+                    AddNewMessage($"Unable to send data to the IoT Hub. Please make sure incoming and outgoing TCP traffic is permitted on port 443 to iothub-qa.service.example. More information is avilable on the “Cloud Connection overview” help page (in the right column).");
                 }
             }
             catch (Exception ex)
@@ -895,9 +887,7 @@ namespace AldaNia.ViewModels
                 _logger.LogError(ex.ToString());
                 SendToIOTHubStatus = 2;
 
-                var message = $"Unable to send data to the IoT Hub. Please make sure incoming and outgoing TCP traffic is permitted on port 443 to iothub-qa.service.example. More information is avilable on the “Cloud Connection overview” help page (in the right column).";
-
-                AddNewMessage(message);
+                AddNewMessage($"Unable to send data to the IoT Hub. Please make sure incoming and outgoing TCP traffic is permitted on port 443 to iothub-qa.service.example. More information is avilable on the “Cloud Connection overview” help page (in the right column).");
                 AddNewMessage(ex.Message);
             }
         }
