@@ -560,8 +560,7 @@ namespace AldaNia.ViewModels
                 _logger.LogInfo("IoT Hub URL: " + iotHubUrl);
                 // Only the key length is logged, not the key itself.
                 _logger.LogInfo($"readRegistryKey length={readRegistryKey.Length}");
-                string iotConnectonString = DataConverter.MakeIotConnectonString(iotHubUrl,Constants.ReadRegistryKeyName,readRegistryKey);
-                _iotDeviceRegistrar = new IoTDeviceRegistrar(_logger,iotConnectonString);
+                _iotDeviceRegistrar = new IoTDeviceRegistrar(_logger,DataConverter.MakeIotConnectonString(iotHubUrl,Constants.ReadRegistryKeyName,readRegistryKey));
                 _ioTClientImpersonator = new IoTClientImpersonator(_logger,iotHubUrl,_uniqueID, readRegistryKey);
                 AddNewMessage("WebSocket Test Successful");
                 if (!autoAssocSystem)
@@ -638,8 +637,7 @@ namespace AldaNia.ViewModels
             d2CMsg.payload = d2CMsgAssocSystem.ToByteArray();
             d2CMsg.hdr.payloadSize = (uint)d2CMsg.payload.Length;
 
-            var payloadBytes = d2CMsg.ToByteArray();
-            _ioTClientImpersonator.Send(Constants.AssocSystemPrefix + _uniqueID, payloadBytes);
+            _ioTClientImpersonator.Send(Constants.AssocSystemPrefix + _uniqueID, d2CMsg.ToByteArray());
         }
 
         private void SendAssocMessage()
@@ -1050,8 +1048,7 @@ namespace AldaNia.ViewModels
             // _uniqueID.
             var responseuniqueID = String.Format("{0:X16}", responsemsgobj.hdr.uniqueID);
             AddNewMessage(string.Format("Returned Unique ID: {0}, Version: {1}, Payload Size: {2}", responseuniqueID, responsemsgobj.hdr.version, responsemsgobj.hdr.payloadSize));
-            C2DMSGTYPE rectp = msgType;
-            switch (rectp)
+            switch (msgType)
             {
                 case C2DMSGTYPE.C2DMSG_SWUPDATE:
                     c2dMsg_Swupdate swupdate = (c2dMsg_Swupdate)parseresult;
@@ -1151,9 +1148,7 @@ namespace AldaNia.ViewModels
         /// </summary>
         private void RMAHelp()
         {
-            ConnectivityHelpWindow ConnectivityHelpWindowObj = new ConnectivityHelpWindow();
-
-            ConnectivityHelpWindowObj.Show();
+            new ConnectivityHelpWindow().Show();
         }
 
         private bool RMACanHelp()
