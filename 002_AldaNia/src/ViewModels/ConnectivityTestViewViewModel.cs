@@ -722,10 +722,10 @@ namespace AldaNia.ViewModels
 
                     // Each iteration writes only its own index, so the parallel writes do not
                     // touch the same element.
-                    Parallel.ForEach(Enumerable.Range(0, imageFileInfoCollection.Count), (int ti) =>
+                    Parallel.ForEach(Enumerable.Range(0, imageFileInfoCollection.Count), (int index) =>
                     {
-                        swVer.images[ti].imagetype = imageFileInfoCollection[ti].ImageType;
-                        swVer.images[ti].version = imageFileInfoCollection[ti].VersionString;
+                        swVer.images[index].imagetype = imageFileInfoCollection[index].ImageType;
+                        swVer.images[index].version = imageFileInfoCollection[index].VersionString;
                     });
                 }
             }
@@ -791,7 +791,7 @@ namespace AldaNia.ViewModels
         {
             try
             {
-                ManualResetEvent mre = new ManualResetEvent(false);
+                ManualResetEvent pokeReceived = new ManualResetEvent(false);
                 string pokeMessage = string.Empty;
                 _webSocketClient.Connect(_webSocketClient.GetRetryCount());
                 // The event is set only for a non-empty poke. A null or empty receive leaves the
@@ -807,7 +807,7 @@ namespace AldaNia.ViewModels
                        _logger.LogInfo("Received Cloud to Device message: " + msg);
                        AddNewMessage("Poke Message: " + msg);
                        _logger.LogInfo("Poke Message: " + msg);
-                       mre.Set();
+                       pokeReceived.Set();
                    }
 
                });
@@ -823,7 +823,7 @@ namespace AldaNia.ViewModels
                 // of 500 and a total of 3000 give up after the seventh wait, about 3500 ms.
                 while (!timeout)
                 {
-                    if (mre.WaitOne(pokeWaitLoopIntervalInMs))
+                    if (pokeReceived.WaitOne(pokeWaitLoopIntervalInMs))
                     {
                         break;
                     }
@@ -938,7 +938,7 @@ namespace AldaNia.ViewModels
         /// </summary>
         private void SendSWVersionWithValidation()
         {
-            ManualResetEvent mre = new ManualResetEvent(false);
+            ManualResetEvent pokeReceived = new ManualResetEvent(false);
             string pokeMessage = string.Empty;
             Task.Run(() =>
             {
@@ -951,7 +951,7 @@ namespace AldaNia.ViewModels
                     _logger.LogInfo("Received Cloud to Device message: " + pokeMessage);
                     _logger.LogInfo("Poke Message: " + pokeMessage);
                     _logger.LogInfo("Poke Message: " + pokeMessage);
-                    mre.Set();
+                    pokeReceived.Set();
                 }
 
             });
@@ -962,7 +962,7 @@ namespace AldaNia.ViewModels
             int pokeTotalWaitInMs = AppConfig.ReadPokeTotalWaitInMS();
             while (!timeout)
             {
-                if (mre.WaitOne(pokeWaitLoopIntervalInMs))
+                if (pokeReceived.WaitOne(pokeWaitLoopIntervalInMs))
                 {
                     break;
                 }
@@ -1053,9 +1053,9 @@ namespace AldaNia.ViewModels
                 case C2DMSGTYPE.C2DMSG_SWUPDATE:
                     c2dMsg_Swupdate swupdate = (c2dMsg_Swupdate)parseresult;
                     AddNewMessage(Environment.NewLine + string.Format("Receving Message: Number of files = {0}", swupdate.numFiles));
-                    foreach (swUpdateFileType sft in swupdate.files)
+                    foreach (swUpdateFileType file in swupdate.files)
                     {
-                        AddNewMessage(sft.imagetype.ToString() + ", " + sft.filename + ", " + sft.dirname);
+                        AddNewMessage(file.imagetype.ToString() + ", " + file.filename + ", " + file.dirname);
                     }
                     returnBool = Validate_c2dMsg_Swupdate(imageFiles, swupdate);
                     break;
