@@ -36,9 +36,9 @@ namespace DistributorWave.HardwareInterface.BlobStorage
             {
                 byte[] data;
                 using( var client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan } )
-                using( var answered = new CancellationTokenSource( timeout ) )
+                using( var timeoutSource = new CancellationTokenSource( timeout ) )
                 using( var request = new HttpRequestMessage( HttpMethod.Get, _url ) )
-                using( var response = client.Send( request, HttpCompletionOption.ResponseHeadersRead, answered.Token ) )
+                using( var response = client.Send( request, HttpCompletionOption.ResponseHeadersRead, timeoutSource.Token ) )
                 {
                     response.EnsureSuccessStatusCode();
                     using( var body = response.Content.ReadAsStream() )

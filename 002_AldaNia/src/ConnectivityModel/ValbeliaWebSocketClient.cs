@@ -155,13 +155,13 @@ namespace AldaNia.ConnectivityModel
                 Connect(retryCount);
             }
 
-            WebSocketReceiveResult task;
+            WebSocketReceiveResult result;
 
             try
             {
                 // Makes a single receive call. A message longer than the buffer arrives only in
                 // part, and the rest comes on later calls.
-                task = clientWebSocket.ReceiveAsync(new ArraySegment<byte>(buffer), cancellationToken).GetAwaiter().GetResult();
+                result = clientWebSocket.ReceiveAsync(new ArraySegment<byte>(buffer), cancellationToken).GetAwaiter().GetResult();
             }
             catch (Exception ex)
             {
@@ -173,9 +173,9 @@ namespace AldaNia.ConnectivityModel
             }
 
 
-            if (task.Count > 0)
+            if (result.Count > 0)
             {
-                bytesReceived = task.Count;
+                bytesReceived = result.Count;
             }
 
             return buffer;
