@@ -35,7 +35,7 @@ namespace AldaNia.ViewModels
         private int _sendToIOTHubStatus;
         private int _receiveFromIOTHubStatus;
         private int _blobTestStatus;
-        private ObservableCollection<ConnectivityModel.TestItem> _estItemList;
+        private ObservableCollection<ConnectivityModel.TestItem> _testItemList;
         private bool _testingStarted;
         private bool _thisViewActive;
         private ConnectivityModel.TestItem _selectedItem;
@@ -106,8 +106,8 @@ namespace AldaNia.ViewModels
 
         public ObservableCollection<ConnectivityModel.TestItem> TestItemList
         {
-            get => _estItemList;
-            set => SetProperty(ref _estItemList, value);
+            get => _testItemList;
+            set => SetProperty(ref _testItemList, value);
         }
 
         /// <summary>
@@ -394,8 +394,7 @@ namespace AldaNia.ViewModels
                     {
                         BlobTestStatus = 2;
                         _logger.LogError("Storage BLOB test failed");
-                        var message = $"Unable to upload data to BLOB Storage server. Please make sure incoming and outgoing TCP traffic is permitted on port 443 to storage-qa.service.example. More information is avilable on the “Cloud Connection overview” help page (in the right column).";
-                        AddNewMessage(message); 
+                        AddNewMessage($"Unable to upload data to BLOB Storage server. Please make sure incoming and outgoing TCP traffic is permitted on port 443 to storage-qa.service.example. More information is avilable on the “Cloud Connection overview” help page (in the right column).");
                 }
              }
                 catch (Exception ex)
@@ -423,16 +422,14 @@ namespace AldaNia.ViewModels
                 else
                 {
                     DnsStatus = 2;
-                    var message = "DNS resolution issue. Please check your local DHCP and DNS configuration. Check the firewall configuration to confirm that port 67 is open for UDP traffic to the DHCP server, and that port 53 is open for TCP and UDP traffic to the specified DNS server. More information is avilable on the “Cloud Connection overview” help page (in the right column).";
-                    AddNewMessage(message);
+                    AddNewMessage("DNS resolution issue. Please check your local DHCP and DNS configuration. Check the firewall configuration to confirm that port 67 is open for UDP traffic to the DHCP server, and that port 53 is open for TCP and UDP traffic to the specified DNS server. More information is avilable on the “Cloud Connection overview” help page (in the right column).");
                 }
                 AddNewMessage("End DNS test");
             }
             catch (Exception ex)
             {
                 DnsStatus = 2;
-                var message = "DNS resolution issue. Please check your local DHCP and DNS configuration. Check the firewall configuration to confirm that port 67 is open for UDP traffic to the DHCP server, and that port 53 is open for TCP and UDP traffic to the specified DNS server. More information is avilable on the “Cloud Connection overview” help page (in the right column).";
-                AddNewMessage(message);
+                AddNewMessage("DNS resolution issue. Please check your local DHCP and DNS configuration. Check the firewall configuration to confirm that port 67 is open for UDP traffic to the DHCP server, and that port 53 is open for TCP and UDP traffic to the specified DNS server. More information is avilable on the “Cloud Connection overview” help page (in the right column).");
                 AddNewMessage(ex.Message);
                 _logger.LogError(ex.ToString());
             }
@@ -462,8 +459,7 @@ namespace AldaNia.ViewModels
             catch (Exception ex)
             {
                 NtpServerStatus = 2;
-                var message = "Unable to communicate with the CEL-FI NTP server. Please make sure outgoing UDP traffic is permitted on port 123 to ntp.service.example and that inbound UDP traffic from this address is permitted on ports 1023 and greater. More information is avilable on the “Cloud Connection overview” help page (in the right column).";
-                AddNewMessage(message);
+                AddNewMessage("Unable to communicate with the CEL-FI NTP server. Please make sure outgoing UDP traffic is permitted on port 123 to ntp.service.example and that inbound UDP traffic from this address is permitted on ports 1023 and greater. More information is avilable on the “Cloud Connection overview” help page (in the right column).");
                 AddNewMessage(ex.Message);
                 _logger.LogError(ex.ToString());
             }
@@ -484,8 +480,7 @@ namespace AldaNia.ViewModels
             catch (Exception ex)
             {
                 WebSocketStatus = 2;
-                var message = "Unable to open a connection with iot.service.example. Please review the firewall configuration to ensure that TCP traffic is permitted to this address on port 443. More information is avilable on the “Cloud Connection overview” help page (in the right column).";
-                AddNewMessage(message);
+                AddNewMessage("Unable to open a connection with iot.service.example. Please review the firewall configuration to ensure that TCP traffic is permitted to this address on port 443. More information is avilable on the “Cloud Connection overview” help page (in the right column).");
                 AddNewMessage(ex.Message);
             }
             AddNewMessage("End Web Socket test");
@@ -565,8 +560,7 @@ namespace AldaNia.ViewModels
                 _logger.LogInfo("IoT Hub URL: " + iotHubUrl);
                 // Only the key length is logged, not the key itself.
                 _logger.LogInfo($"readRegistryKey length={readRegistryKey.Length}");
-                string iotConnectonString = DataConverter.MakeIotConnectonString(iotHubUrl,Constants.ReadRegistryKeyName,readRegistryKey);
-                _iotDeviceRegistrar = new IoTDeviceRegistrar(_logger,iotConnectonString);
+                _iotDeviceRegistrar = new IoTDeviceRegistrar(_logger,DataConverter.MakeIotConnectonString(iotHubUrl,Constants.ReadRegistryKeyName,readRegistryKey));
                 _ioTClientImpersonator = new IoTClientImpersonator(_logger,iotHubUrl,_uniqueID, readRegistryKey);
                 AddNewMessage("WebSocket Test Successful");
                 if (!autoAssocSystem)
@@ -643,8 +637,7 @@ namespace AldaNia.ViewModels
             d2CMsg.payload = d2CMsgAssocSystem.ToByteArray();
             d2CMsg.hdr.payloadSize = (uint)d2CMsg.payload.Length;
 
-            var payloadBytes = d2CMsg.ToByteArray();
-            _ioTClientImpersonator.Send(Constants.AssocSystemPrefix + _uniqueID, payloadBytes);
+            _ioTClientImpersonator.Send(Constants.AssocSystemPrefix + _uniqueID, d2CMsg.ToByteArray());
         }
 
         private void SendAssocMessage()
@@ -729,10 +722,10 @@ namespace AldaNia.ViewModels
 
                     // Each iteration writes only its own index, so the parallel writes do not
                     // touch the same element.
-                    Parallel.ForEach(Enumerable.Range(0, imageFileInfoCollection.Count), (int ti) =>
+                    Parallel.ForEach(Enumerable.Range(0, imageFileInfoCollection.Count), (int index) =>
                     {
-                        swVer.images[ti].imagetype = imageFileInfoCollection[ti].ImageType;
-                        swVer.images[ti].version = imageFileInfoCollection[ti].VersionString;
+                        swVer.images[index].imagetype = imageFileInfoCollection[index].ImageType;
+                        swVer.images[index].version = imageFileInfoCollection[index].VersionString;
                     });
                 }
             }
@@ -798,7 +791,7 @@ namespace AldaNia.ViewModels
         {
             try
             {
-                ManualResetEvent mre = new ManualResetEvent(false);
+                ManualResetEvent pokeReceived = new ManualResetEvent(false);
                 string pokeMessage = string.Empty;
                 _webSocketClient.Connect(_webSocketClient.GetRetryCount());
                 // The event is set only for a non-empty poke. A null or empty receive leaves the
@@ -814,7 +807,7 @@ namespace AldaNia.ViewModels
                        _logger.LogInfo("Received Cloud to Device message: " + msg);
                        AddNewMessage("Poke Message: " + msg);
                        _logger.LogInfo("Poke Message: " + msg);
-                       mre.Set();
+                       pokeReceived.Set();
                    }
 
                });
@@ -830,7 +823,7 @@ namespace AldaNia.ViewModels
                 // of 500 and a total of 3000 give up after the seventh wait, about 3500 ms.
                 while (!timeout)
                 {
-                    if (mre.WaitOne(pokeWaitLoopIntervalInMs))
+                    if (pokeReceived.WaitOne(pokeWaitLoopIntervalInMs))
                     {
                         break;
                     }
@@ -867,16 +860,14 @@ namespace AldaNia.ViewModels
                         else
                         {
                             ReceiveFromIOTHubStatus = 2;
-                            var message1 = $"Unable to send data to the IoT Hub. Please make sure incoming and outgoing TCP traffic is permitted on port 443 to iothub-qa.service.example. More information is avilable on the “Cloud Connection overview” help page (in the right column).";
-                            AddNewMessage(message1);
+                            AddNewMessage($"Unable to send data to the IoT Hub. Please make sure incoming and outgoing TCP traffic is permitted on port 443 to iothub-qa.service.example. More information is avilable on the “Cloud Connection overview” help page (in the right column).");
                         }
                     }
                     catch (Exception ex)
                     {
                         ReceiveFromIOTHubStatus = 2;
                         _logger.LogError(ex.ToString());
-                        var message1 = $"Unable to send data to the IoT Hub. Please make sure incoming and outgoing TCP traffic is permitted on port 443 to iothub-qa.service.example. More information is avilable on the “Cloud Connection overview” help page (in the right column).";
-                        AddNewMessage(message1);
+                        AddNewMessage($"Unable to send data to the IoT Hub. Please make sure incoming and outgoing TCP traffic is permitted on port 443 to iothub-qa.service.example. More information is avilable on the “Cloud Connection overview” help page (in the right column).");
                         AddNewMessage(ex.ToString());
                     }
 
@@ -886,8 +877,7 @@ namespace AldaNia.ViewModels
                     // A missing poke is reported as a send failure, and the receive status stays
                     // 0.
                     SendToIOTHubStatus = 2;
-                    var message1 = $"Unable to send data to the IoT Hub. Please make sure incoming and outgoing TCP traffic is permitted on port 443 to iothub-qa.service.example. More information is avilable on the “Cloud Connection overview” help page (in the right column).";
-                    AddNewMessage(message1);
+                    AddNewMessage($"Unable to send data to the IoT Hub. Please make sure incoming and outgoing TCP traffic is permitted on port 443 to iothub-qa.service.example. More information is avilable on the “Cloud Connection overview” help page (in the right column).");
                 }
             }
             catch (Exception ex)
@@ -895,9 +885,7 @@ namespace AldaNia.ViewModels
                 _logger.LogError(ex.ToString());
                 SendToIOTHubStatus = 2;
 
-                var message = $"Unable to send data to the IoT Hub. Please make sure incoming and outgoing TCP traffic is permitted on port 443 to iothub-qa.service.example. More information is avilable on the “Cloud Connection overview” help page (in the right column).";
-
-                AddNewMessage(message);
+                AddNewMessage($"Unable to send data to the IoT Hub. Please make sure incoming and outgoing TCP traffic is permitted on port 443 to iothub-qa.service.example. More information is avilable on the “Cloud Connection overview” help page (in the right column).");
                 AddNewMessage(ex.Message);
             }
         }
@@ -950,7 +938,7 @@ namespace AldaNia.ViewModels
         /// </summary>
         private void SendSWVersionWithValidation()
         {
-            ManualResetEvent mre = new ManualResetEvent(false);
+            ManualResetEvent pokeReceived = new ManualResetEvent(false);
             string pokeMessage = string.Empty;
             Task.Run(() =>
             {
@@ -963,7 +951,7 @@ namespace AldaNia.ViewModels
                     _logger.LogInfo("Received Cloud to Device message: " + pokeMessage);
                     _logger.LogInfo("Poke Message: " + pokeMessage);
                     _logger.LogInfo("Poke Message: " + pokeMessage);
-                    mre.Set();
+                    pokeReceived.Set();
                 }
 
             });
@@ -974,7 +962,7 @@ namespace AldaNia.ViewModels
             int pokeTotalWaitInMs = AppConfig.ReadPokeTotalWaitInMS();
             while (!timeout)
             {
-                if (mre.WaitOne(pokeWaitLoopIntervalInMs))
+                if (pokeReceived.WaitOne(pokeWaitLoopIntervalInMs))
                 {
                     break;
                 }
@@ -1060,15 +1048,14 @@ namespace AldaNia.ViewModels
             // _uniqueID.
             var responseuniqueID = String.Format("{0:X16}", responsemsgobj.hdr.uniqueID);
             AddNewMessage(string.Format("Returned Unique ID: {0}, Version: {1}, Payload Size: {2}", responseuniqueID, responsemsgobj.hdr.version, responsemsgobj.hdr.payloadSize));
-            C2DMSGTYPE rectp = msgType;
-            switch (rectp)
+            switch (msgType)
             {
                 case C2DMSGTYPE.C2DMSG_SWUPDATE:
                     c2dMsg_Swupdate swupdate = (c2dMsg_Swupdate)parseresult;
                     AddNewMessage(Environment.NewLine + string.Format("Receving Message: Number of files = {0}", swupdate.numFiles));
-                    foreach (swUpdateFileType sft in swupdate.files)
+                    foreach (swUpdateFileType file in swupdate.files)
                     {
-                        AddNewMessage(sft.imagetype.ToString() + ", " + sft.filename + ", " + sft.dirname);
+                        AddNewMessage(file.imagetype.ToString() + ", " + file.filename + ", " + file.dirname);
                     }
                     returnBool = Validate_c2dMsg_Swupdate(imageFiles, swupdate);
                     break;
@@ -1161,9 +1148,7 @@ namespace AldaNia.ViewModels
         /// </summary>
         private void RMAHelp()
         {
-            ConnectivityHelpWindow ConnectivityHelpWindowObj = new ConnectivityHelpWindow();
-
-            ConnectivityHelpWindowObj.Show();
+            new ConnectivityHelpWindow().Show();
         }
 
         private bool RMACanHelp()
