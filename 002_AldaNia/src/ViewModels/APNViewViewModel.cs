@@ -205,7 +205,7 @@ namespace AldaNia.ViewModels
             ModemPassword = string.Empty;
             ModemUser = string.Empty;
 
-            HelpCommand = new DelegateCommand(RMAHelp, RMACanHelp);
+            HelpCommand = new DelegateCommand(Help, CanHelp);
 
             // An empty UniqueID keeps the update command disabled until a device with a nonzero ID
             // is found.
@@ -417,7 +417,7 @@ namespace AldaNia.ViewModels
         /// <summary>
         /// Open the APN HelpWindow window.
         /// </summary>
-        private void RMAHelp()
+        private void Help()
         {
             // A new non-modal help window opens on every call, so several can be open at once.
             new APNHelpWindow().Show();
@@ -427,7 +427,7 @@ namespace AldaNia.ViewModels
         /// Gets a value indicating whether Help may open.
         /// </summary>
         /// <returns>True if Help may be called.</returns>
-        private bool RMACanHelp()
+        private bool CanHelp()
         {
             return true;
         }

@@ -175,7 +175,7 @@ namespace AldaNia.ViewModels
             _cancellationTokenSource = new CancellationTokenSource();
             StartCommand = new DelegateCommand<object>(RunStart, CanRunStart);
             RowCommand = new DelegateCommand<object>(RowClicked);
-            HelpCommand = new DelegateCommand(RMAHelp, RMACanHelp);
+            HelpCommand = new DelegateCommand(Help, CanHelp);
 
             DnsStatus = 0;
             NtpServerStatus = 0;
@@ -1146,12 +1146,12 @@ namespace AldaNia.ViewModels
         /// <summary>
         /// The help window is modeless, so it can stay open while tests run.
         /// </summary>
-        private void RMAHelp()
+        private void Help()
         {
             new ConnectivityHelpWindow().Show();
         }
 
-        private bool RMACanHelp()
+        private bool CanHelp()
         {
             return true;
         }
