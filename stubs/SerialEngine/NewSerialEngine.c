@@ -1,5 +1,5 @@
 /*
- * Stand-in for the native serial engine NewSerialEngine.dll (imported by 002_AldaNia/src/Model/
+ * Stand-in for the native serial engine NewSerialEngine.dll (imported by AldaNia/src/Model/
  * SerialEngine.cs) and for the units behind it. Built with gcc by tests/AldaNia.Tests into the test
  * output as a file literally named "SerialEngine\NewSerialEngine.dll". It exports every function
  * SerialEngine.cs imports, with the same signature (cdecl, ANSI strings, C# bool as 4-byte int,
